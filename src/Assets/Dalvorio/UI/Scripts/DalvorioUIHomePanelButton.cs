@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DalvorioUIHomePanelButton : MonoBehaviour
+{
+    public Button m_button;
+    public Text m_text;
+}

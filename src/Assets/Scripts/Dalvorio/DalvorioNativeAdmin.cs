@@ -1,0 +1,48 @@
+using System;
+using System.Runtime.InteropServices;
+using System.IO;
+
+namespace Dalvorio
+{
+    public class DalvorioNativeAdmin
+    {
+        private static IntPtr m_interopLogCallback;
+        private static Action<int, IntPtr> ad;
+        private static string DgnPlatformAssetsDirectory
+        {
+            get { return Path.Combine(Directory.GetCurrentDirectory(), "DalvorioDgnAssets"); }
+        }
+
+        public static void Initialize()
+        {
+            ad = (int logLevel, IntPtr msgPtr) =>
+            { 
+                string managedString = Marshal.PtrToStringAnsi(msgPtr);
+                switch ((DalvorioLogger.LogLevel)logLevel)
+                {
+                    case DalvorioLogger.LogLevel.Error:
+                        DalvorioLogger.Error(managedString);
+                        break;
+                    case DalvorioLogger.LogLevel.Warning:
+                        DalvorioLogger.Warning(managedString);
+                        break;
+                    case DalvorioLogger.LogLevel.Info:
+                        DalvorioLogger.Info(managedString);
+                        break;
+
+                    case DalvorioLogger.LogLevel.None:
+                    default:
+                        DalvorioLogger.Error("Invalid logging level for msg: " + managedString);
+                        break;
+                }
+            };
+            m_interopLogCallback = Marshal.GetFunctionPointerForDelegate(ad);
+            DalvorioNative.dalvorioAdmin_initialize(DgnPlatformAssetsDirectory, m_interopLogCallback);
+        }
+
+        public static void ClearCacheDirectory()
+        {
+            DalvorioNative.dalvorioAdmin_clearCacheDirectory();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections.Generic;
+
+public class DalvorioHUDImageCell : MonoBehaviour {
+	public List<Image> m_images;
+}
