@@ -5,6 +5,7 @@ using TouchScript.Gestures.Simple;
 using TouchScript.Layers;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Dalvorio;
 
 public class DalvorioTouchControls : MonoBehaviour, IGestureDelegate {
 

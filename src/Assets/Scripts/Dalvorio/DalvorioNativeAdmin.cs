@@ -7,7 +7,8 @@ namespace Dalvorio
     public class DalvorioNativeAdmin
     {
         private static IntPtr m_interopLogCallback;
-        private static Action<int, IntPtr> ad;
+        private delegate void LogCallback(int logLevel, IntPtr msgPtr);
+        private static LogCallback ad;
         private static string DgnPlatformAssetsDirectory
         {
             get { return Path.Combine(Directory.GetCurrentDirectory(), "DalvorioDgnAssets"); }

@@ -36,7 +36,7 @@ public class DalvorioElementColorGroup : DalvorioSceneElement, Dalvorio.IDalvori
 
     public bool SupportsCriteriaType(Dalvorio.DalvorioCriteria.CriteriaType criteriaType)
     {
-        return (criteriaType == Dalvorio.DalvorioCriteria.CriteriaType.All) || (criteriaType == Dalvorio.DalvorioCriteria.CriteriaType.Color); 
+        return (criteriaType == Dalvorio.DalvorioCriteria.CriteriaType.Anything) || (criteriaType == Dalvorio.DalvorioCriteria.CriteriaType.Color); 
     }
 
     #region Dalvorio.IDalvorioElementInfo Members

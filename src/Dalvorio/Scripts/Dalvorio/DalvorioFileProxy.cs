@@ -88,6 +88,97 @@ public class DalvorioFileProxy : MonoBehaviour
     [MCEButton(new string[] { "Import Saved Views as Cameras", "Import Color Table", "Save Copy as Asset" },
                new string[] { "ImportSavedViewsAsCameras", "ImportColorTable", "SaveCopyAsAsset" }, width = 200, spaceAfter = true, rowEnd = true)]
     public string m_createButtonLabel = "Create from File Proxy...";
+
+    /// <summary>
+    /// Imports the elements of the source file under this proxy's level groups.
+    /// </summary>
+    public void ImportElements()
+    {
+        DalvorioElementImporter.ImportElementsFromFile(this, null);
+    }
+
+    /// <summary>
+    /// Removes the imported level groups and their elements.
+    /// </summary>
+    public void ClearElements()
+    {
+        DestroyImmediate(LevelsParent.gameObject);
+    }
+
+    /// <summary>
+    /// Takes the source file's own global origin shift again.
+    /// </summary>
+    public void ResetGlobalOriginOffset()
+    {
+        DalvorioFileSession session = OpenSession("reset the global origin offset");
+        if (session == null)
+        {
+            return;
+        }
+        m_offset = session.GlobalOriginOffset;
+        session.Dispose();
+    }
+
+    /// <summary>
+    /// Creates a camera under this proxy for each saved view of the source file, with the view's placement and lens.
+    /// </summary>
+    public void ImportSavedViewsAsCameras()
+    {
+        DalvorioFileSession session = OpenSession("import saved views");
+        if (session == null)
+        {
+            return;
+        }
+        session.GlobalOriginOffset = m_offset;
+        session.ProcessViews(view =>
+        {
+            var go = new GameObject(view.Name);
+            go.transform.SetParent(transform, false);
+            go.transform.position = view.Position;
+            go.transform.rotation = Quaternion.LookRotation(view.Forward, view.Up);
+            var viewCamera = go.AddComponent<Camera>();
+            viewCamera.orthographic = view.IsOrthographic;
+            viewCamera.orthographicSize = view.OrthographicSize;
+            viewCamera.fieldOfView = view.FieldOfView;
+        });
+        session.Dispose();
+    }
+
+    /// <summary>
+    /// Creates a material for each colour of the source file's colour table.
+    /// </summary>
+    public void ImportColorTable()
+    {
+        DalvorioFileSession session = OpenSession("import the color table");
+        if (session == null)
+        {
+            return;
+        }
+        session.ProcessColors(color => m_elementColorManager.GetMaterialForColor(color));
+        session.Dispose();
+    }
+
+    /// <summary>
+    /// Saves a copy of this proxy's hierarchy as a prefab asset.
+    /// </summary>
+    public void SaveCopyAsAsset()
+    {
+#if UNITY_EDITOR
+        string path = "Assets/" + name + ".prefab";
+        UnityEditor.PrefabUtility.SaveAsPrefabAsset(gameObject, path);
+        DalvorioLogger.Info("Saved a copy of " + name + " as " + path);
+#endif
+    }
+
+    private DalvorioFileSession OpenSession(string purpose)
+    {
+        DalvorioFileSession session = DalvorioFileSession.Create(this);
+        if (session == null)
+        {
+            DalvorioLogger.Error("Failed to " + purpose + " - could not open " + m_sourceFileName);
+        }
+        return session;
+    }
     
 
     /// <summary>

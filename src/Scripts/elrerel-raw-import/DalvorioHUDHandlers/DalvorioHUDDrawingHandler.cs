@@ -64,7 +64,7 @@ public class DalvorioHUDDrawingHandler : DalvorioHUDManager.RaycastHandler {
 			return;
 		}
 		var controlMode = m_hudManager.m_controlMode;
-		if((DalvorioHUDManager.ControlMode.Cursor == controlMode) || (DalvorioHUDManager.ControlMode.Look == controlMode)) {
+		if((DalvorioHUDManager.ControlMode.Mouse == controlMode) || (DalvorioHUDManager.ControlMode.Look == controlMode)) {
 			bool isMouseDown = Input.GetButton(INPUT_BUTTON_DRAW);
 			if(Input.GetButtonDown(INPUT_BUTTON_DRAW)) {
 				StartDrawing(false);

@@ -1,0 +1,12 @@
+namespace Dalvorio
+{
+	/// <summary>
+	/// The kind of collider generated for each imported mesh.
+	/// </summary>
+	public enum ColliderGenerationMode
+	{
+		None,
+		Box,
+		Mesh
+	}
+}

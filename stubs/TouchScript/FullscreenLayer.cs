@@ -1,0 +1,13 @@
+// Replacement for the TouchScript add-on's FullscreenLayer (see README): holds its type and camera; every touch hits it.
+using UnityEngine;
+
+namespace TouchScript.Layers
+{
+	public class FullscreenLayer : MonoBehaviour
+	{
+		public enum LayerType { MainCamera, Camera, Global }
+
+		public LayerType Type { get; set; }
+		public Camera Camera { get; set; }
+	}
+}

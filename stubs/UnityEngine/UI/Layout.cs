@@ -1,0 +1,285 @@
+// Stand-in for Unity's UnityEngine.UI layout system: ILayoutElement/ILayoutController/ILayoutGroup/ILayoutSelfController/
+// ILayoutIgnorer, LayoutElement, LayoutGroup, GridLayoutGroup, LayoutUtility and LayoutRebuilder, with Unity's algorithms.
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        void CalculateLayoutInputHorizontal();
+        void CalculateLayoutInputVertical();
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+        int layoutPriority { get; }
+    }
+
+    public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
+    public interface ILayoutGroup : ILayoutController { }
+    public interface ILayoutSelfController : ILayoutController { }
+    public interface ILayoutIgnorer { bool ignoreLayout { get; } }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    {
+        [SerializeField] private bool m_IgnoreLayout;
+        [SerializeField] private float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1, m_FlexibleHeight = -1;
+        [SerializeField] private int m_LayoutPriority = 1;
+
+        public virtual bool ignoreLayout { get => m_IgnoreLayout; set => Set(ref m_IgnoreLayout, value); }
+        public virtual float minWidth { get => m_MinWidth; set => Set(ref m_MinWidth, value); }
+        public virtual float minHeight { get => m_MinHeight; set => Set(ref m_MinHeight, value); }
+        public virtual float preferredWidth { get => m_PreferredWidth; set => Set(ref m_PreferredWidth, value); }
+        public virtual float preferredHeight { get => m_PreferredHeight; set => Set(ref m_PreferredHeight, value); }
+        public virtual float flexibleWidth { get => m_FlexibleWidth; set => Set(ref m_FlexibleWidth, value); }
+        public virtual float flexibleHeight { get => m_FlexibleHeight; set => Set(ref m_FlexibleHeight, value); }
+        public virtual int layoutPriority { get => m_LayoutPriority; set => Set(ref m_LayoutPriority, value); }
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+
+        private void Set<T>(ref T field, T value) { if (!Equals(field, value)) { field = value; SetDirty(); } }
+        protected override void OnEnable() { base.OnEnable(); SetDirty(); }
+        protected override void OnDisable() { SetDirty(); base.OnDisable(); }
+        protected override void OnTransformParentChanged() => SetDirty();
+        protected void SetDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform); }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    {
+        [SerializeField] protected RectOffset m_Padding = new RectOffset();
+        public RectOffset padding { get => m_Padding; set => SetProperty(ref m_Padding, value); }
+
+        protected RectTransform rectTransform => transform as RectTransform;
+        protected List<RectTransform> rectChildren { get; } = new List<RectTransform>();
+        private Vector2 m_TotalMin, m_TotalPreferred, m_TotalFlexible;
+
+        // Collects the active children that don't ignore layout.
+        public virtual void CalculateLayoutInputHorizontal()
+        {
+            rectChildren.Clear();
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                if (!(transform.GetChild(i) is RectTransform rect) || !rect.gameObject.activeInHierarchy) continue;
+                var ignorers = rect.GetComponents<ILayoutIgnorer>();
+                if (ignorers.Length == 0 || Array.Exists(ignorers, x => !x.ignoreLayout)) rectChildren.Add(rect);
+            }
+        }
+
+        public abstract void CalculateLayoutInputVertical();
+        public abstract void SetLayoutHorizontal();
+        public abstract void SetLayoutVertical();
+        public virtual float minWidth => m_TotalMin.x;
+        public virtual float preferredWidth => m_TotalPreferred.x;
+        public virtual float flexibleWidth => m_TotalFlexible.x;
+        public virtual float minHeight => m_TotalMin.y;
+        public virtual float preferredHeight => m_TotalPreferred.y;
+        public virtual float flexibleHeight => m_TotalFlexible.y;
+        public virtual int layoutPriority => 0;
+
+        protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
+        {
+            m_TotalMin[axis] = totalMin;
+            m_TotalPreferred[axis] = totalPreferred;
+            m_TotalFlexible[axis] = totalFlexible;
+        }
+
+        // Upper-left child alignment.
+        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding) => axis == 0 ? padding.left : padding.top;
+
+        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
+        {
+            if (rect != null) rect.SetInsetAndSizeFromParentEdge(axis == 0 ? RectTransform.Edge.Left : RectTransform.Edge.Top, pos, size);
+        }
+
+        protected void SetProperty<T>(ref T field, T value) { if (!Equals(field, value)) { field = value; SetDirty(); } }
+        protected override void OnEnable() { base.OnEnable(); SetDirty(); }
+        protected override void OnDisable() { LayoutRebuilder.MarkLayoutForRebuild(rectTransform); base.OnDisable(); }
+        protected override void OnRectTransformDimensionsChange() { base.OnRectTransformDimensionsChange(); var p = transform.parent; if (p == null || p.GetComponent<ILayoutGroup>() == null) SetDirty(); }
+        protected void SetDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
+
+        protected virtual void OnTransformChildrenChanged() => SetDirty();
+        internal void SendChildrenChanged() => OnTransformChildrenChanged();
+    }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+
+        [SerializeField] private Vector2 m_CellSize = new Vector2(100, 100);
+        [SerializeField] private Vector2 m_Spacing = Vector2.zero;
+        [SerializeField] private Constraint m_Constraint = Constraint.Flexible;
+        [SerializeField] private int m_ConstraintCount = 2;
+
+        public Vector2 cellSize { get => m_CellSize; set => SetProperty(ref m_CellSize, value); }
+        public Vector2 spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
+        public Constraint constraint { get => m_Constraint; set => SetProperty(ref m_Constraint, value); }
+        public int constraintCount { get => m_ConstraintCount; set => SetProperty(ref m_ConstraintCount, Mathf.Max(1, value)); }
+
+        public override void CalculateLayoutInputHorizontal()
+        {
+            base.CalculateLayoutInputHorizontal();
+            int n = rectChildren.Count, minColumns, preferredColumns;
+            if (m_Constraint == Constraint.FixedColumnCount) minColumns = preferredColumns = m_ConstraintCount;
+            else if (m_Constraint == Constraint.FixedRowCount) minColumns = preferredColumns = Mathf.CeilToInt(n / (float)m_ConstraintCount - 0.001f);
+            else { minColumns = 1; preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(n)); }
+            SetLayoutInputForAxis(padding.horizontal + (cellSize.x + spacing.x) * minColumns - spacing.x,
+                                  padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x, -1, 0);
+        }
+
+        // The rows needed for the children at the current width.
+        public override void CalculateLayoutInputVertical()
+        {
+            int n = rectChildren.Count, minRows;
+            if (m_Constraint == Constraint.FixedColumnCount) minRows = Mathf.CeilToInt(n / (float)m_ConstraintCount - 0.001f);
+            else if (m_Constraint == Constraint.FixedRowCount) minRows = m_ConstraintCount;
+            else
+            {
+                float width = rectTransform.rect.width;
+                int cellCountX = Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+                minRows = Mathf.CeilToInt(n / (float)cellCountX);
+            }
+            float minSpace = padding.vertical + (cellSize.y + spacing.y) * minRows - spacing.y;
+            SetLayoutInputForAxis(minSpace, minSpace, -1, 1);
+        }
+
+        public override void SetLayoutHorizontal() => SetCellsAlongAxis(0);
+        public override void SetLayoutVertical() => SetCellsAlongAxis(1);
+
+        // Horizontal pass: sizes; vertical pass: positions, row by row from the upper left.
+        private void SetCellsAlongAxis(int axis)
+        {
+            int n = rectChildren.Count;
+            if (axis == 0)
+            {
+                foreach (var rect in rectChildren) { rect.anchorMin = Vector2.up; rect.anchorMax = Vector2.up; rect.sizeDelta = cellSize; }
+                return;
+            }
+            Rect r = rectTransform.rect;
+            int cellCountX = 1, cellCountY = 1;
+            if (m_Constraint == Constraint.FixedColumnCount) { cellCountX = m_ConstraintCount; if (n > cellCountX) cellCountY = (n + cellCountX - 1) / cellCountX; }
+            else if (m_Constraint == Constraint.FixedRowCount) { cellCountY = m_ConstraintCount; if (n > cellCountY) cellCountX = (n + cellCountY - 1) / cellCountY; }
+            else
+            {
+                cellCountX = cellSize.x + spacing.x <= 0 ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((r.width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+                cellCountY = cellSize.y + spacing.y <= 0 ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((r.height - padding.vertical + spacing.y + 0.001f) / (cellSize.y + spacing.y)));
+            }
+            int perRow = cellCountX;
+            float startX = GetStartOffset(0, 0), startY = GetStartOffset(1, 0);
+            for (int i = 0; i < n; i++)
+            {
+                SetChildAlongAxis(rectChildren[i], 0, startX + (cellSize.x + spacing.x) * (i % perRow), cellSize.x);
+                SetChildAlongAxis(rectChildren[i], 1, startY + (cellSize.y + spacing.y) * (i / perRow), cellSize.y);
+            }
+        }
+    }
+
+    public static class LayoutUtility
+    {
+        public static float GetMinWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.minWidth, 0);
+        public static float GetMinHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.minHeight, 0);
+        public static float GetPreferredWidth(RectTransform rect) => Mathf.Max(GetMinWidth(rect), GetLayoutProperty(rect, e => e.preferredWidth, 0));
+        public static float GetPreferredHeight(RectTransform rect) => Mathf.Max(GetMinHeight(rect), GetLayoutProperty(rect, e => e.preferredHeight, 0));
+        public static float GetFlexibleWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleWidth, 0);
+        public static float GetFlexibleHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleHeight, 0);
+
+        public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue)
+            => GetLayoutProperty(rect, property, defaultValue, out _);
+
+        // Over the object's enabled layout elements, skipping negative values: the highest priority wins, ties take the largest.
+        public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue, out ILayoutElement source)
+        {
+            source = null;
+            if (rect == null) return 0;
+            float min = defaultValue;
+            int maxPriority = int.MinValue;
+            foreach (var e in rect.GetComponents<ILayoutElement>())
+            {
+                if (e is Behaviour b && !b.isActiveAndEnabled) continue;
+                int priority = e.layoutPriority;
+                if (priority < maxPriority) continue;
+                float prop = property(e);
+                if (prop < 0) continue;
+                if (priority > maxPriority) { min = prop; maxPriority = priority; source = e; }
+                else if (prop > min) { min = prop; source = e; }
+            }
+            return min;
+        }
+    }
+
+    public class LayoutRebuilder
+    {
+        private static readonly List<RectTransform> s_Queue = new List<RectTransform>();
+        private static bool s_Rebuilding;
+
+        // Queues the topmost enabled layout group above rect (or rect itself if it has an enabled layout controller).
+        public static void MarkLayoutForRebuild(RectTransform rect)
+        {
+            if (rect == null || s_Rebuilding) return;
+            RectTransform root = rect;
+            for (var p = rect.parent as RectTransform; p != null; p = p.parent as RectTransform)
+            {
+                if (!Array.Exists(p.GetComponents<ILayoutGroup>(), g => g is Behaviour b && b.isActiveAndEnabled)) break;
+                root = p;
+            }
+            if (root == rect && !Array.Exists(rect.GetComponents<ILayoutController>(), c => c is Behaviour b && b.isActiveAndEnabled)) return;
+            if (!s_Queue.Contains(root)) s_Queue.Add(root);
+        }
+
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            bool was = s_Rebuilding;
+            s_Rebuilding = true;
+            try { Rebuild(layoutRoot); } finally { s_Rebuilding = was; }
+        }
+
+        // Runs the queued rebuilds, parents before children (Canvas.ForceUpdateCanvases).
+        internal static void RunPending()
+        {
+            if (s_Rebuilding) return;
+            var queue = s_Queue.FindAll(r => r != null);
+            s_Queue.Clear();
+            queue.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
+            foreach (var r in queue) ForceRebuildLayoutImmediate(r);
+        }
+
+        private static int Depth(Transform t) { int d = 0; for (t = t.parent; t != null; t = t.parent) d++; return d; }
+
+        private static void Rebuild(RectTransform root)
+        {
+            if (root == null) return;
+            Calculate(root, e => e.CalculateLayoutInputHorizontal());
+            Control(root, c => c.SetLayoutHorizontal());
+            Calculate(root, e => e.CalculateLayoutInputVertical());
+            Control(root, c => c.SetLayoutVertical());
+        }
+
+        private static List<T> Enabled<T>(Component rect) => new List<T>(Array.FindAll(rect.GetComponents<T>(), c => !(c is Behaviour b) || b.isActiveAndEnabled));
+
+        // Bottom up: children's layout inputs before their parent's.
+        private static void Calculate(RectTransform rect, Action<ILayoutElement> action)
+        {
+            if (rect == null) return;
+            var elements = Enabled<ILayoutElement>(rect);
+            if (elements.Count == 0 && rect.GetComponent<ILayoutGroup>() == null) return;
+            for (int i = 0; i < rect.childCount; i++) Calculate(rect.GetChild(i) as RectTransform, action);
+            foreach (var e in elements) action(e);
+        }
+
+        // Top down: self controllers, then the others, then the children.
+        private static void Control(RectTransform rect, Action<ILayoutController> action)
+        {
+            if (rect == null) return;
+            var controllers = Enabled<ILayoutController>(rect);
+            if (controllers.Count == 0) return;
+            foreach (var c in controllers) if (c is ILayoutSelfController) action(c);
+            foreach (var c in controllers) if (!(c is ILayoutSelfController)) action(c);
+            for (int i = 0; i < rect.childCount; i++) Control(rect.GetChild(i) as RectTransform, action);
+        }
+    }
+}
