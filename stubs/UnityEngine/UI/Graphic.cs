@@ -41,7 +41,17 @@ namespace UnityEngine.UI
         public virtual void SetLayoutDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
     }
 
-    public abstract class MaskableGraphic : Graphic { }
+    // (Here also the layout-element defaults of Text and Image.)
+    public abstract class MaskableGraphic : Graphic
+    {
+        public virtual float minWidth => 0f;
+        public virtual float minHeight => 0f;
+        public virtual float flexibleWidth => -1f;
+        public virtual float flexibleHeight => -1f;
+        public virtual int layoutPriority => 0;
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+    }
 
     public class Text : MaskableGraphic, ILayoutElement
     {
@@ -59,13 +69,6 @@ namespace UnityEngine.UI
         private string[] Lines => m_Text.Split('\n');
         public virtual float preferredWidth { get { int n = 0; foreach (var l in Lines) n = Math.Max(n, l.TrimEnd('\r').Length); return n * m_FontSize * 0.5f; } }
         public virtual float preferredHeight => Lines.Length * m_FontSize * 1.15f;
-        public virtual float minWidth => 0f;
-        public virtual float minHeight => 0f;
-        public virtual float flexibleWidth => -1f;
-        public virtual float flexibleHeight => -1f;
-        public virtual int layoutPriority => 0;
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     public class Image : MaskableGraphic, ILayoutElement
@@ -73,13 +76,6 @@ namespace UnityEngine.UI
         // Without a sprite an Image asks for no size.
         public virtual float preferredWidth => 0f;
         public virtual float preferredHeight => 0f;
-        public virtual float minWidth => 0f;
-        public virtual float minHeight => 0f;
-        public virtual float flexibleWidth => -1f;
-        public virtual float flexibleHeight => -1f;
-        public virtual int layoutPriority => 0;
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 }
 

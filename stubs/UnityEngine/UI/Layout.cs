@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI layout system: ILayoutElement/ILayoutController/ILayoutGroup/ILayoutSelfController/
-// ILayoutIgnorer, LayoutElement, LayoutGroup, GridLayoutGroup, LayoutUtility and LayoutRebuilder, with Unity's algorithms.
+// ILayoutIgnorer, LayoutElement, LayoutGroup, GridLayoutGroup (upper-left, rows first), LayoutUtility and LayoutRebuilder.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -8,14 +8,9 @@ namespace UnityEngine.UI
 {
     public interface ILayoutElement
     {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
+        void CalculateLayoutInputHorizontal(); void CalculateLayoutInputVertical();
+        float minWidth { get; } float preferredWidth { get; } float flexibleWidth { get; }
+        float minHeight { get; } float preferredHeight { get; } float flexibleHeight { get; }
         int layoutPriority { get; }
     }
 
@@ -56,7 +51,7 @@ namespace UnityEngine.UI
         public RectOffset padding { get => m_Padding; set => SetProperty(ref m_Padding, value); }
 
         protected RectTransform rectTransform => transform as RectTransform;
-        protected List<RectTransform> rectChildren { get; } = new List<RectTransform>();
+        [field: NonSerialized] protected List<RectTransform> rectChildren { get; } = new List<RectTransform>();
         private Vector2 m_TotalMin, m_TotalPreferred, m_TotalFlexible;
 
         // Collects the active children that don't ignore layout.
@@ -84,97 +79,61 @@ namespace UnityEngine.UI
 
         protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
         {
-            m_TotalMin[axis] = totalMin;
-            m_TotalPreferred[axis] = totalPreferred;
-            m_TotalFlexible[axis] = totalFlexible;
-        }
-
-        // Upper-left child alignment.
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding) => axis == 0 ? padding.left : padding.top;
-
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
-        {
-            if (rect != null) rect.SetInsetAndSizeFromParentEdge(axis == 0 ? RectTransform.Edge.Left : RectTransform.Edge.Top, pos, size);
+            m_TotalMin[axis] = totalMin; m_TotalPreferred[axis] = totalPreferred; m_TotalFlexible[axis] = totalFlexible;
         }
 
         protected void SetProperty<T>(ref T field, T value) { if (!Equals(field, value)) { field = value; SetDirty(); } }
         protected override void OnEnable() { base.OnEnable(); SetDirty(); }
         protected override void OnDisable() { LayoutRebuilder.MarkLayoutForRebuild(rectTransform); base.OnDisable(); }
-        protected override void OnRectTransformDimensionsChange() { base.OnRectTransformDimensionsChange(); var p = transform.parent; if (p == null || p.GetComponent<ILayoutGroup>() == null) SetDirty(); }
-        protected void SetDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
-
+        protected override void OnRectTransformDimensionsChange()
+        {
+            base.OnRectTransformDimensionsChange();
+            var p = transform.parent;
+            if (p == null || p.GetComponent<ILayoutGroup>() == null) SetDirty();
+        }
         protected virtual void OnTransformChildrenChanged() => SetDirty();
         internal void SendChildrenChanged() => OnTransformChildrenChanged();
+        protected void SetDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
     }
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
-
-        [SerializeField] private Vector2 m_CellSize = new Vector2(100, 100);
-        [SerializeField] private Vector2 m_Spacing = Vector2.zero;
-        [SerializeField] private Constraint m_Constraint = Constraint.Flexible;
-        [SerializeField] private int m_ConstraintCount = 2;
+        [SerializeField] private Vector2 m_CellSize = new Vector2(100, 100), m_Spacing;
 
         public Vector2 cellSize { get => m_CellSize; set => SetProperty(ref m_CellSize, value); }
         public Vector2 spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public Constraint constraint { get => m_Constraint; set => SetProperty(ref m_Constraint, value); }
-        public int constraintCount { get => m_ConstraintCount; set => SetProperty(ref m_ConstraintCount, Mathf.Max(1, value)); }
+
+        // Columns as many as fit the width (flexible constraint).
+        private int Columns(float width) => Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
 
         public override void CalculateLayoutInputHorizontal()
         {
             base.CalculateLayoutInputHorizontal();
-            int n = rectChildren.Count, minColumns, preferredColumns;
-            if (m_Constraint == Constraint.FixedColumnCount) minColumns = preferredColumns = m_ConstraintCount;
-            else if (m_Constraint == Constraint.FixedRowCount) minColumns = preferredColumns = Mathf.CeilToInt(n / (float)m_ConstraintCount - 0.001f);
-            else { minColumns = 1; preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(n)); }
-            SetLayoutInputForAxis(padding.horizontal + (cellSize.x + spacing.x) * minColumns - spacing.x,
-                                  padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x, -1, 0);
+            int preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(rectChildren.Count));
+            SetLayoutInputForAxis(padding.horizontal + cellSize.x, padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x, -1, 0);
         }
 
-        // The rows needed for the children at the current width.
+        // The height of the rows the children need at the current width.
         public override void CalculateLayoutInputVertical()
         {
-            int n = rectChildren.Count, minRows;
-            if (m_Constraint == Constraint.FixedColumnCount) minRows = Mathf.CeilToInt(n / (float)m_ConstraintCount - 0.001f);
-            else if (m_Constraint == Constraint.FixedRowCount) minRows = m_ConstraintCount;
-            else
-            {
-                float width = rectTransform.rect.width;
-                int cellCountX = Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
-                minRows = Mathf.CeilToInt(n / (float)cellCountX);
-            }
-            float minSpace = padding.vertical + (cellSize.y + spacing.y) * minRows - spacing.y;
+            int rows = Mathf.CeilToInt(rectChildren.Count / (float)Columns(rectTransform.rect.width));
+            float minSpace = padding.vertical + (cellSize.y + spacing.y) * rows - spacing.y;
             SetLayoutInputForAxis(minSpace, minSpace, -1, 1);
         }
 
-        public override void SetLayoutHorizontal() => SetCellsAlongAxis(0);
-        public override void SetLayoutVertical() => SetCellsAlongAxis(1);
-
-        // Horizontal pass: sizes; vertical pass: positions, row by row from the upper left.
-        private void SetCellsAlongAxis(int axis)
+        // Horizontal pass: cell sizes; vertical pass: positions, row by row from the upper left.
+        public override void SetLayoutHorizontal()
         {
-            int n = rectChildren.Count;
-            if (axis == 0)
+            foreach (var rect in rectChildren) { rect.anchorMin = rect.anchorMax = Vector2.up; rect.sizeDelta = cellSize; }
+        }
+
+        public override void SetLayoutVertical()
+        {
+            int columns = cellSize.x + spacing.x <= 0 ? int.MaxValue : Columns(rectTransform.rect.width);
+            for (int i = 0; i < rectChildren.Count; i++)
             {
-                foreach (var rect in rectChildren) { rect.anchorMin = Vector2.up; rect.anchorMax = Vector2.up; rect.sizeDelta = cellSize; }
-                return;
-            }
-            Rect r = rectTransform.rect;
-            int cellCountX = 1, cellCountY = 1;
-            if (m_Constraint == Constraint.FixedColumnCount) { cellCountX = m_ConstraintCount; if (n > cellCountX) cellCountY = (n + cellCountX - 1) / cellCountX; }
-            else if (m_Constraint == Constraint.FixedRowCount) { cellCountY = m_ConstraintCount; if (n > cellCountY) cellCountX = (n + cellCountY - 1) / cellCountY; }
-            else
-            {
-                cellCountX = cellSize.x + spacing.x <= 0 ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((r.width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
-                cellCountY = cellSize.y + spacing.y <= 0 ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((r.height - padding.vertical + spacing.y + 0.001f) / (cellSize.y + spacing.y)));
-            }
-            int perRow = cellCountX;
-            float startX = GetStartOffset(0, 0), startY = GetStartOffset(1, 0);
-            for (int i = 0; i < n; i++)
-            {
-                SetChildAlongAxis(rectChildren[i], 0, startX + (cellSize.x + spacing.x) * (i % perRow), cellSize.x);
-                SetChildAlongAxis(rectChildren[i], 1, startY + (cellSize.y + spacing.y) * (i / perRow), cellSize.y);
+                rectChildren[i].SetInsetAndSizeFromParentEdge(0, padding.left + (cellSize.x + spacing.x) * (i % columns), cellSize.x);
+                rectChildren[i].SetInsetAndSizeFromParentEdge(1, padding.top + (cellSize.y + spacing.y) * (i / columns), cellSize.y);
             }
         }
     }
@@ -185,8 +144,6 @@ namespace UnityEngine.UI
         public static float GetMinHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.minHeight, 0);
         public static float GetPreferredWidth(RectTransform rect) => Mathf.Max(GetMinWidth(rect), GetLayoutProperty(rect, e => e.preferredWidth, 0));
         public static float GetPreferredHeight(RectTransform rect) => Mathf.Max(GetMinHeight(rect), GetLayoutProperty(rect, e => e.preferredHeight, 0));
-        public static float GetFlexibleWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleWidth, 0);
-        public static float GetFlexibleHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleHeight, 0);
 
         public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue)
             => GetLayoutProperty(rect, property, defaultValue, out _);
@@ -198,9 +155,8 @@ namespace UnityEngine.UI
             if (rect == null) return 0;
             float min = defaultValue;
             int maxPriority = int.MinValue;
-            foreach (var e in rect.GetComponents<ILayoutElement>())
+            foreach (var e in LayoutRebuilder.Enabled<ILayoutElement>(rect))
             {
-                if (e is Behaviour b && !b.isActiveAndEnabled) continue;
                 int priority = e.layoutPriority;
                 if (priority < maxPriority) continue;
                 float prop = property(e);
@@ -218,27 +174,30 @@ namespace UnityEngine.UI
         private static bool s_Rebuilding;
 
         // Queues the topmost enabled layout group above rect (or rect itself if it has an enabled layout controller).
+        // As in Unity, marks made while layout is being rebuilt are refused.
         public static void MarkLayoutForRebuild(RectTransform rect)
         {
             if (rect == null || s_Rebuilding) return;
             RectTransform root = rect;
-            for (var p = rect.parent as RectTransform; p != null; p = p.parent as RectTransform)
-            {
-                if (!Array.Exists(p.GetComponents<ILayoutGroup>(), g => g is Behaviour b && b.isActiveAndEnabled)) break;
-                root = p;
-            }
-            if (root == rect && !Array.Exists(rect.GetComponents<ILayoutController>(), c => c is Behaviour b && b.isActiveAndEnabled)) return;
-            if (!s_Queue.Contains(root)) s_Queue.Add(root);
+            for (var p = rect.parent as RectTransform; p != null && Enabled<ILayoutGroup>(p).Length > 0; p = p.parent as RectTransform) root = p;
+            if ((root != rect || Enabled<ILayoutController>(rect).Length > 0) && !s_Queue.Contains(root)) s_Queue.Add(root);
         }
 
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             bool was = s_Rebuilding;
             s_Rebuilding = true;
-            try { Rebuild(layoutRoot); } finally { s_Rebuilding = was; }
+            try
+            {
+                Calculate(layoutRoot, e => e.CalculateLayoutInputHorizontal());
+                Control(layoutRoot, c => c.SetLayoutHorizontal());
+                Calculate(layoutRoot, e => e.CalculateLayoutInputVertical());
+                Control(layoutRoot, c => c.SetLayoutVertical());
+            }
+            finally { s_Rebuilding = was; }
         }
 
-        // Runs the queued rebuilds, parents before children (Canvas.ForceUpdateCanvases).
+        // Canvas.ForceUpdateCanvases: the queued rebuilds, parents before children.
         internal static void RunPending()
         {
             if (s_Rebuilding) return;
@@ -250,23 +209,14 @@ namespace UnityEngine.UI
 
         private static int Depth(Transform t) { int d = 0; for (t = t.parent; t != null; t = t.parent) d++; return d; }
 
-        private static void Rebuild(RectTransform root)
-        {
-            if (root == null) return;
-            Calculate(root, e => e.CalculateLayoutInputHorizontal());
-            Control(root, c => c.SetLayoutHorizontal());
-            Calculate(root, e => e.CalculateLayoutInputVertical());
-            Control(root, c => c.SetLayoutVertical());
-        }
-
-        private static List<T> Enabled<T>(Component rect) => new List<T>(Array.FindAll(rect.GetComponents<T>(), c => !(c is Behaviour b) || b.isActiveAndEnabled));
+        internal static T[] Enabled<T>(Component rect) => Array.FindAll(rect.GetComponents<T>(), c => !(c is Behaviour b) || b.isActiveAndEnabled);
 
         // Bottom up: children's layout inputs before their parent's.
         private static void Calculate(RectTransform rect, Action<ILayoutElement> action)
         {
             if (rect == null) return;
             var elements = Enabled<ILayoutElement>(rect);
-            if (elements.Count == 0 && rect.GetComponent<ILayoutGroup>() == null) return;
+            if (elements.Length == 0 && rect.GetComponent<ILayoutGroup>() == null) return;
             for (int i = 0; i < rect.childCount; i++) Calculate(rect.GetChild(i) as RectTransform, action);
             foreach (var e in elements) action(e);
         }
@@ -276,7 +226,7 @@ namespace UnityEngine.UI
         {
             if (rect == null) return;
             var controllers = Enabled<ILayoutController>(rect);
-            if (controllers.Count == 0) return;
+            if (controllers.Length == 0) return;
             foreach (var c in controllers) if (c is ILayoutSelfController) action(c);
             foreach (var c in controllers) if (!(c is ILayoutSelfController)) action(c);
             for (int i = 0; i < rect.childCount; i++) Control(rect.GetChild(i) as RectTransform, action);

@@ -1,31 +1,21 @@
 // Stand-in for Unity's UnityEngine.RectTransform and RectTransformUtility: anchors, pivot and size within the parent's
 // rect; a screen-space root canvas spans the screen, so screen-space UI world coordinates are screen pixels.
-using System.Collections.Generic;
+using System;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-
-        [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
-        [SerializeField] private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-        [SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
-        [SerializeField] private Vector2 m_AnchoredPosition;
+        [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f);
+        [SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f), m_AnchoredPosition;
         [SerializeField] private float m_PositionZ;
 
         public Vector2 anchorMin { get => m_AnchorMin; set => Change(() => m_AnchorMin = value); }
         public Vector2 anchorMax { get => m_AnchorMax; set => Change(() => m_AnchorMax = value); }
         public Vector2 pivot { get => ScreenCanvas() != null ? new Vector2(0.5f, 0.5f) : m_Pivot; set => Change(() => m_Pivot = value); }
         public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_PositionZ);
-            set { m_AnchoredPosition = value; m_PositionZ = value.z; }
-        }
 
         public Vector2 sizeDelta
         {
@@ -53,6 +43,7 @@ namespace UnityEngine
             }
         }
 
+        // size = parent size * (anchorMax - anchorMin) + sizeDelta, placed around the pivot.
         public Rect rect
         {
             get
@@ -63,14 +54,13 @@ namespace UnityEngine
             }
         }
 
-        private Rect ParentRect() => parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
+        private Rect ParentRect() => parent is RectTransform p ? p.rect : default;
 
         // Where the pivot sits in the parent's space when anchoredPosition is zero.
         private Vector2 AnchorReference()
         {
             Rect p = ParentRect();
-            Vector2 anchor = m_AnchorMin + Vector2.Scale(m_AnchorMax - m_AnchorMin, m_Pivot);
-            return p.min + Vector2.Scale(p.size, anchor);
+            return p.min + Vector2.Scale(p.size, m_AnchorMin + Vector2.Scale(m_AnchorMax - m_AnchorMin, m_Pivot));
         }
 
         public override Vector3 localPosition
@@ -80,7 +70,7 @@ namespace UnityEngine
                 Canvas c = ScreenCanvas();
                 if (c == null) { Vector2 p = AnchorReference() + m_AnchoredPosition; return new Vector3(p.x, p.y, m_PositionZ); }
                 CanvasPose(c, out Vector3 pos, out _, out _);
-                return parent == null ? pos : parent.InverseTransformPoint(pos);
+                return pos;
             }
             set
             {
@@ -97,7 +87,7 @@ namespace UnityEngine
                 Canvas c = ScreenCanvas();
                 if (c == null) return base.localRotation;
                 CanvasPose(c, out _, out Quaternion rot, out _);
-                return parent == null ? rot : Quaternion.Inverse(parent.rotation) * rot;
+                return rot;
             }
             set { if (ScreenCanvas() == null) base.localRotation = value; }
         }
@@ -109,40 +99,36 @@ namespace UnityEngine
                 Canvas c = ScreenCanvas();
                 if (c == null) return base.localScale;
                 CanvasPose(c, out _, out _, out float s);
-                Vector3 ps = parent == null ? Vector3.one : parent.lossyScale;
-                return new Vector3(s / ps.x, s / ps.y, s / ps.z);
+                return new Vector3(s, s, s);
             }
             set { if (ScreenCanvas() == null) base.localScale = value; }
         }
 
-        // The canvas on this object when it is a screen-space root canvas (whose transform the canvas drives).
+        // The canvas on this object when it is a screen-space root canvas, whose (unparented) transform the canvas drives.
         private Canvas ScreenCanvas()
         {
-            var c = GetComponent<Canvas>();
+            var c = gameObject == null ? null : GetComponent<Canvas>();
             return c != null && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas ? c : null;
         }
 
         private static Vector2 ScreenSize(Canvas c) => new Vector2(Screen.width, Screen.height) / c.scaleFactor;
 
-        // Overlay (or no camera): centred on the screen, one unit a pixel times the scale factor.
+        // Overlay (or no camera): centred on the screen, a unit being scaleFactor pixels.
         // Screen space - camera: planeDistance in front of the camera, filling its view.
         private static void CanvasPose(Canvas c, out Vector3 position, out Quaternion rotation, out float scale)
         {
             Camera cam = c.renderMode == RenderMode.ScreenSpaceCamera ? c.worldCamera : null;
-            if (cam == null)
-            {
-                position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
-                rotation = Quaternion.identity;
-                scale = c.scaleFactor;
-                return;
-            }
+            position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+            rotation = Quaternion.identity;
+            scale = c.scaleFactor;
+            if (cam == null) return;
             float d = c.planeDistance;
-            float height = cam.orthographic ? 2f * cam.orthographicSize : 2f * d * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
             rotation = cam.transform.rotation;
             position = cam.transform.position + rotation * new Vector3(0f, 0f, d);
-            scale = height / Mathf.Max(1, Screen.height) * c.scaleFactor;
+            scale *= (cam.orthographic ? 2f * cam.orthographicSize : 2f * d * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad)) / Mathf.Max(1, Screen.height);
         }
 
+        // Bottom-left, top-left, top-right, bottom-right.
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
@@ -158,68 +144,46 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        // Layout groups place children from the parent's left or top edge (Unity's SetInsetAndSizeFromParentEdge).
+        internal void SetInsetAndSizeFromParentEdge(int axis, float inset, float size) => Change(() =>
         {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            Change(() =>
-            {
-                m_AnchorMin[axis] = end ? 1 : 0;
-                m_AnchorMax[axis] = end ? 1 : 0;
-                m_SizeDelta[axis] = size;
-                m_AnchoredPosition[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            });
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Change(() => m_SizeDelta[i] = size - ParentRect().size[i] * (m_AnchorMax[i] - m_AnchorMin[i]));
-        }
+            bool end = axis == 1; // the top edge
+            m_AnchorMin[axis] = m_AnchorMax[axis] = end ? 1 : 0;
+            m_SizeDelta[axis] = size;
+            m_AnchoredPosition[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
+        });
 
         // Applies a change; when the rect's size changed, sends OnRectTransformDimensionsChange as Unity does.
-        private void Change(System.Action apply)
+        private void Change(Action apply)
         {
             Vector2 before = rect.size;
             apply();
             if (rect.size != before) DimensionsChanged();
         }
 
-        // Unity's OnTransformParentChanged / OnTransformChildrenChanged messages to the UI behaviours.
-        internal override void OnParentChanged()
-        {
-            if (Application.isPlaying && gameObject.activeInHierarchy) foreach (var b in GetComponents<UIBehaviour>()) b.SendParentChanged();
-        }
+        private bool Live => Application.isPlaying && gameObject.activeInHierarchy;
 
-        internal override void OnChildrenChanged()
-        {
-            if (Application.isPlaying && gameObject.activeInHierarchy) foreach (var g in GetComponents<UnityEngine.UI.LayoutGroup>()) g.SendChildrenChanged();
-        }
-
-        // Tells this rect's UI behaviours, and those of children stretched along with it, that its size changed.
+        // To this rect's UI behaviours, and those of the children stretched with it.
         internal void DimensionsChanged()
         {
-            if (!Application.isPlaying || !gameObject.activeInHierarchy) return;
+            if (!Live) return;
             foreach (var b in GetComponents<UIBehaviour>()) b.SendDimensionsChange();
             for (int i = 0; i < childCount; i++)
-                if (GetChild(i) is RectTransform c && (c.m_AnchorMin.x != c.m_AnchorMax.x || c.m_AnchorMin.y != c.m_AnchorMax.y))
-                    c.DimensionsChanged();
+                if (GetChild(i) is RectTransform c && (c.m_AnchorMin.x != c.m_AnchorMax.x || c.m_AnchorMin.y != c.m_AnchorMax.y)) c.DimensionsChanged();
         }
+
+        // Unity's OnTransformParentChanged / OnTransformChildrenChanged messages to the UI behaviours.
+        internal override void OnParentChanged() { if (Live) foreach (var b in GetComponents<UIBehaviour>()) b.SendParentChanged(); }
+        internal override void OnChildrenChanged() { if (Live) foreach (var g in GetComponents<LayoutGroup>()) g.SendChildrenChanged(); }
     }
 
     public static class RectTransformUtility
     {
-        public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
-        {
-            if (cam != null) return cam.ScreenPointToRay(screenPos);
-            return new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
-        }
-
-        // Intersects the camera's ray (a ray along +z from the screen point when cam is null) with the rect's plane.
+        // Intersects the camera's ray (with no camera, a ray along +z from the screen point) with the rect's plane.
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
-            Ray ray = ScreenPointToRay(cam, screenPoint);
+            Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
             Vector3 normal = rect.rotation * Vector3.back;
             float vdot = Vector3.Dot(ray.direction, normal);
             if (Mathf.Approximately(vdot, 0f)) return false;

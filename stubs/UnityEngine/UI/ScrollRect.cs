@@ -1,7 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI.ScrollRect (clamped movement): the content moves under drags and scroll
-// wheel within the viewport, normalized positions as Unity computes them, the vertical scrollbar kept in step.
-using System;
-using UnityEngine.Events;
+// wheel within the viewport, normalized positions as Unity computes them, the vertical scrollbar's value and size kept in step.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,51 +7,37 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         public RectTransform content;
         public RectTransform viewport;
         public bool horizontal = true;
         public bool vertical = true;
         public float scrollSensitivity = 1f;
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        [SerializeField] private Scrollbar m_VerticalScrollbar;
+        public Scrollbar verticalScrollbar;
 
-        private Vector2 m_Velocity, m_PointerStartLocalCursor, m_ContentStartPosition, m_PrevPosition;
+        private Vector2 m_Velocity, m_PointerStartLocalCursor, m_ContentStartPosition;
         private bool m_Dragging;
         private Bounds m_ContentBounds, m_ViewBounds;
-        private UnityAction<float> m_OnScrollbar;
 
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
         protected RectTransform viewRect => viewport != null ? viewport : (RectTransform)transform;
 
-        public Scrollbar verticalScrollbar
-        {
-            get => m_VerticalScrollbar;
-            set { Unhook(); m_VerticalScrollbar = value; Hook(); UpdateScrollbars(); }
-        }
-
-        private void Hook() { if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.AddListener(m_OnScrollbar ??= v => SetNormalizedPosition(v, 1)); }
-        private void Unhook() { if (m_VerticalScrollbar != null && m_OnScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(m_OnScrollbar); }
-        protected override void OnEnable() { base.OnEnable(); Hook(); }
-        protected override void OnDisable() { Unhook(); m_Dragging = false; m_Velocity = Vector2.zero; base.OnDisable(); }
+        protected override void OnDisable() { m_Dragging = false; m_Velocity = Vector2.zero; base.OnDisable(); }
 
         public void StopMovement() => m_Velocity = Vector2.zero;
 
+        // x: 0 is the left; y: 1 is the top, 0 the bottom.
         public Vector2 normalizedPosition
         {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
+            get => new Vector2(GetNormalizedPosition(0), GetNormalizedPosition(1));
             set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
         }
-        public float horizontalNormalizedPosition { get => GetNormalizedPosition(0); set => SetNormalizedPosition(value, 0); }
-        // 1 is the top, 0 the bottom.
         public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
 
         private float GetNormalizedPosition(int axis)
         {
             UpdateBounds();
             float hidden = m_ContentBounds.size[axis] - m_ViewBounds.size[axis];
-            if (hidden <= 0.0001f) return m_ViewBounds.min[axis] > m_ContentBounds.min[axis] ? 1 : 0;
+            if (hidden <= 0.0001f) return axis; // content that fits: at the top (Unity divides 0 by 0 here)
             return (m_ViewBounds.min[axis] - m_ContentBounds.min[axis]) / hidden;
         }
 
@@ -70,7 +54,7 @@ namespace UnityEngine.UI
                 local[axis] = newLocal;
                 content.localPosition = local;
                 m_Velocity[axis] = 0;
-                ContentMoved();
+                UpdateScrollbar();
             }
         }
 
@@ -120,23 +104,17 @@ namespace UnityEngine.UI
         {
             if (!horizontal) position.x = content.anchoredPosition.x;
             if (!vertical) position.y = content.anchoredPosition.y;
-            if (position != content.anchoredPosition) { content.anchoredPosition = position; ContentMoved(); }
+            if (position != content.anchoredPosition) { content.anchoredPosition = position; UpdateScrollbar(); }
         }
 
-        private void ContentMoved()
-        {
-            UpdateScrollbars();
-            if (content.anchoredPosition != m_PrevPosition) { m_PrevPosition = content.anchoredPosition; onValueChanged.Invoke(normalizedPosition); }
-        }
+        protected virtual void LateUpdate() => UpdateScrollbar();
 
-        protected virtual void LateUpdate() { if (content != null) ContentMoved(); }
-
-        private void UpdateScrollbars()
+        private void UpdateScrollbar()
         {
-            if (m_VerticalScrollbar == null || content == null) return;
+            if (verticalScrollbar == null || content == null) return;
             UpdateBounds();
-            m_VerticalScrollbar.size = m_ContentBounds.size.y > 0 ? Mathf.Clamp01(m_ViewBounds.size.y / m_ContentBounds.size.y) : 1;
-            m_VerticalScrollbar.value = verticalNormalizedPosition;
+            verticalScrollbar.size = m_ContentBounds.size.y > 0 ? Mathf.Clamp01(m_ViewBounds.size.y / m_ContentBounds.size.y) : 1;
+            verticalScrollbar.value = verticalNormalizedPosition;
         }
 
         // The view's rect and the content's corners in the view's space; content smaller than the view is
@@ -164,16 +142,11 @@ namespace UnityEngine.UI
         private Vector2 CalculateOffset(Vector2 delta)
         {
             Vector2 offset = Vector2.zero;
-            Vector2 min = m_ContentBounds.min, max = m_ContentBounds.max;
-            if (horizontal)
+            for (int a = 0; a < 2; a++)
             {
-                float minOffset = m_ViewBounds.min.x - (min.x + delta.x), maxOffset = m_ViewBounds.max.x - (max.x + delta.x);
-                if (minOffset < -0.001f) offset.x = minOffset; else if (maxOffset > 0.001f) offset.x = maxOffset;
-            }
-            if (vertical)
-            {
-                float minOffset = m_ViewBounds.min.y - (min.y + delta.y), maxOffset = m_ViewBounds.max.y - (max.y + delta.y);
-                if (maxOffset > 0.001f) offset.y = maxOffset; else if (minOffset < -0.001f) offset.y = minOffset;
+                if (!(a == 0 ? horizontal : vertical)) continue;
+                float minOffset = m_ViewBounds.min[a] - (m_ContentBounds.min[a] + delta[a]), maxOffset = m_ViewBounds.max[a] - (m_ContentBounds.max[a] + delta[a]);
+                if (maxOffset > 0.001f) offset[a] = maxOffset; else if (minOffset < -0.001f) offset[a] = minOffset;
             }
             return offset;
         }

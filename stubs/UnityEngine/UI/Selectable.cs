@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Selectable, Button, Toggle and Scrollbar: their state and events; no visuals.
+// Stand-in for Unity's UnityEngine.UI.Selectable, Button, Toggle and Scrollbar (value and size, set by its ScrollRect): state and events; no visuals.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -48,18 +48,8 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
-
-        [SerializeField] private float m_Value;
-        [SerializeField] private float m_Size = 0.2f;
-        public ScrollEvent onValueChanged = new ScrollEvent();
-
-        public float value
-        {
-            get => m_Value;
-            set { value = Mathf.Clamp01(value); if (m_Value != value) { m_Value = value; onValueChanged.Invoke(value); } }
-        }
-
+        [SerializeField] private float m_Value, m_Size = 0.2f;
+        public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
     }
 }

@@ -39,11 +39,22 @@ namespace Dalvorio
 
 		/// <summary>
 		/// Opens the file proxy's source file; null if the native library can't read it (it logs why).
+		/// The proxy's chosen active view, if it has one, becomes the session's (the proxy reads it back).
 		/// </summary>
 		public static DalvorioFileSession Create( DalvorioFileProxy fileProxy )
 		{
-			var session = DalvorioNative.dalvorioSession_createFileSession( fileProxy.m_sourceFileName );
-			return session == IntPtr.Zero ? null : new DalvorioFileSession( session );
+			var handle = DalvorioNative.dalvorioSession_createFileSession( fileProxy.m_sourceFileName );
+			if ( handle == IntPtr.Zero )
+			{
+				return null;
+			}
+
+			var session = new DalvorioFileSession( handle );
+			if ( fileProxy.m_views != null && fileProxy.m_views.Count > 0 )
+			{
+				session.ActiveView = fileProxy.ActiveView;
+			}
+			return session;
 		}
 
 		public void Dispose()
