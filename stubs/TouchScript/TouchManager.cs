@@ -1,5 +1,6 @@
 // Replacement for the TouchScript add-on's TouchManager, ITouchManager, ITouch and TouchEventArgs (see README):
 // touches come from UnityEngine.Input (set through Host.SetTouches) and are turned into ITouch objects once a frame.
+// As in TouchScript, the manager lives on a "TouchManager Instance" object made on first use in play mode.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -31,12 +32,26 @@ namespace TouchScript
 
 	public static class TouchManager
 	{
-		private static readonly TouchManagerInstance s_instance = new TouchManagerInstance();
-		public static ITouchManager Instance { get { return s_instance; } }
+		public static ITouchManager Instance { get { return TouchManagerInstance.Instance; } }
 	}
 
-	internal sealed class TouchManagerInstance : ITouchManager
+	public sealed class TouchManagerInstance : MonoBehaviour, ITouchManager
 	{
+		private static TouchManagerInstance s_instance;
+
+		// Null in edit mode; a new one after the old one was destroyed (as by Host.Reset).
+		public static TouchManagerInstance Instance
+		{
+			get
+			{
+				if (null == s_instance && Application.isPlaying)
+				{
+					s_instance = new GameObject("TouchManager Instance").AddComponent<TouchManagerInstance>();
+				}
+				return null == s_instance ? null : s_instance;
+			}
+		}
+
 		private sealed class TouchPoint : ITouch
 		{
 			public int Id { get; set; }
@@ -62,10 +77,6 @@ namespace TouchScript
 			if (frame == m_frame)
 			{
 				return;
-			}
-			if (frame < m_frame)
-			{
-				m_touches.Clear(); // the host was reset
 			}
 			m_frame = frame;
 			List<ITouch> began = new List<ITouch>(), ended = new List<ITouch>(), cancelled = new List<ITouch>();

@@ -1,9 +1,11 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class DalvorioHUDTablet : DalvorioHUDManager.HUDTool {
 
     private const string INPUT_BUTTON_TOGGLE_TABLET = "[M] HUD - Toggle Tablet";
+    private const string INPUT_AXIS_MOUSE_SCROLL_WHEEL = "Mouse ScrollWheel";
 
     public Canvas m_canvas;
     public DalvorioUIWindow m_window;
@@ -82,8 +84,25 @@ public class DalvorioHUDTablet : DalvorioHUDManager.HUDTool {
         }
     }
 
+    public override void OnHandlerMotionControllerInput(DalvorioHUDMotionController motionController) {
+        if (motionController.GetTabletToggleButtonDown()) {
+            ToggleVisibility();
+        }
+        if (motionController.GetTabletUpdateButtonDown()) {
+            ShowElementInfo();
+        }
+        Scroll(motionController.GetTabletScrollAxis() * m_motionAxisScrollMultiplier);
+    }
+
+    // Scrolls as the scroll rect does for a scroll wheel event of that delta (in content units; up is positive).
+    private void Scroll(float delta) {
+        if (0 != delta) {
+            m_scrollRect.OnScroll(new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, delta) });
+        }
+    }
+
     private void Update() {
-        
+        Scroll(Input.GetAxis(INPUT_AXIS_MOUSE_SCROLL_WHEEL) * m_mouseWheelScrollMultiplier);
     }
 
 }

@@ -117,6 +117,7 @@ public class DalvorioFileProxy : MonoBehaviour
         }
         m_offset = session.GlobalOriginOffset;
         session.Dispose();
+        DalvorioLogger.Info("Global origin offset reset to " + m_offset.m_x + ", " + m_offset.m_y + ", " + m_offset.m_z);
     }
 
     /// <summary>
@@ -154,8 +155,10 @@ public class DalvorioFileProxy : MonoBehaviour
         {
             return;
         }
-        session.ProcessColors(color => m_elementColorManager.GetMaterialForColor(color));
+        var materials = new List<string>();
+        session.ProcessColors(color => materials.Add(m_elementColorManager.GetMaterialForColor(color).name));
         session.Dispose();
+        DalvorioLogger.Info("Imported the color table as materials: " + string.Join(", ", materials));
     }
 
     /// <summary>

@@ -59,7 +59,10 @@ public abstract class DalvorioUITableVisibilityCell : TableViewCell
 		{
 			m_toggledAction = OnToggled;
 		}
-		m_toggle.onToggled.AddListener(m_toggledAction);
+		if (null != m_toggle)
+		{
+			m_toggle.onToggled.AddListener(m_toggledAction);
+		}
 		if (m_bound)
 		{
 			StartListening();
@@ -69,7 +72,10 @@ public abstract class DalvorioUITableVisibilityCell : TableViewCell
 
 	protected virtual void OnDisable()
 	{
-		m_toggle.onToggled.RemoveListener(m_toggledAction);
+		if (null != m_toggle)
+		{
+			m_toggle.onToggled.RemoveListener(m_toggledAction);
+		}
 		StopListening();
 	}
 
