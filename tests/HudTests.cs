@@ -90,6 +90,7 @@ public class HudTests
 		m_tablet.m_elementInfoPanel = m_info = Add<DalvorioUIElementInfoPanel>( "Element Info", scrollRect );
 		m_info.m_rectTransform = (RectTransform) m_info.transform;
 		m_info.m_rectTransform.anchorMin = new Vector2( 0, 1 );
+		m_info.m_rectTransform.anchorMax = Vector2.one;
 		m_info.m_rectTransform.pivot = new Vector2( 0.5f, 1 );
 		m_info.m_rectTransform.sizeDelta = new Vector2( 0, 1000 );
 		m_info.m_levelInfo = Add<DalvorioHUDTextCell>( "Level", m_info );

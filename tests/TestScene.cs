@@ -47,10 +47,20 @@ public static class TestScene
 	// Enters play mode with a scene manager tracking the proxies, and runs a frame.
 	public static DalvorioSceneManager Play( params DalvorioFileProxy[] fileProxies )
 	{
+		return Play( null, fileProxies );
+	}
+
+	// The same, letting the caller set the scene manager's fields (saved views, saved criteria) before play.
+	public static DalvorioSceneManager Play( Action<DalvorioSceneManager> configure, params DalvorioFileProxy[] fileProxies )
+	{
 		var sceneManagerObject = new GameObject( "Dalvorio Scene Manager" );
 		sceneManagerObject.tag = "[M] DalvorioSceneManager";
 		var sceneManager = sceneManagerObject.AddComponent<DalvorioSceneManager>();
 		sceneManager.m_fileProxies.AddRange( fileProxies );
+		if ( configure != null )
+		{
+			configure( sceneManager );
+		}
 		Host.EnterPlayMode();
 		Host.RunFrame();
 		return sceneManager;

@@ -13,10 +13,10 @@ public class DalvorioHUDInputMotionController : DalvorioHUDMotionController
     private const string INPUT_BUTTON_UPDATE_TABLET = "[M] Motion - Update Tablet";
     private const string INPUT_AXIS_TABLET_SCROLL = "[M] Motion - Tablet Scroll";
 
-    [SerializeField]
-    private Transform m_primaryHand;
-    [SerializeField]
-    private Transform m_secondaryHand;
+    [Tooltip("The primary hand's transform, moved by the tracked device")]
+    public Transform m_primaryHand;
+    [Tooltip("The secondary hand's transform (which holds the tablet), moved by the tracked device")]
+    public Transform m_secondaryHand;
 
     public override void InitializePosition(Transform bodyTransform)
     {

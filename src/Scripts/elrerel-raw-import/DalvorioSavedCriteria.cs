@@ -68,6 +68,7 @@ public class DalvorioSavedCriteria : ScriptableObject {
 
 		m_modificationIndex++;
 		existingEntry.m_savedPath = newPath;
+		SortList(m_savedLists);
 		return ActionResult.Success;
 	}
 
