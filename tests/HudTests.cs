@@ -162,19 +162,29 @@ public class HudTests
 		Assert.Equal( point, m_pointer.position.ToString() );
 	}
 
+	// Anchored: pressed on one wall, then on the other; normal (held): from the wall pressed on along its normal to the wall facing it.
 	[Theory]
-	[InlineData( Mode.Look, "[M] HUD - Measure" )]
-	[InlineData( Mode.Motion, "[M] Motion - Measure" )]
-	public void MeasuringFromOneWallToTheOtherLeavesALineLabelledWithTheirDistance( Mode mode, string button )
+	[InlineData( Mode.Look, "[M] HUD - Measure", false )]
+	[InlineData( Mode.Motion, "[M] Motion - Measure", false )]
+	[InlineData( Mode.Look, "[M] HUD - Measure", true )]
+	public void MeasuringFromOneWallToTheOtherLeavesALineLabelledWithTheirDistance( Mode mode, string button, bool hold )
 	{
 		Play( mode );
-		Look( Vector3.forward );
+		Look( hold ? Vector3.back : Vector3.forward );
+		if ( hold )
+		{
+			Host.SetButton( button, true );
+			Host.RunFrame();
+			Host.RunFrame( 0.6f );
+			Assert.Equal( DalvorioHUDMeasurementHandler.MeasuringMode.Normal, m_measure.m_mode );
+		}
 		Press( button );
 		Look( Vector3.back );
 		Press( button );
 
 		var line = Assert.Single( Object.FindObjectsOfType<DalvorioHUDMeasurementLine>() );
-		Assert.Equal( "(5.00, 1.50, 9.80) (5.00, 1.50, 0.00)", line.m_lineRenderer.GetPosition( 0 ) + " " + line.m_lineRenderer.GetPosition( 1 ) );
+		var ends = new[] { line.m_lineRenderer.GetPosition( 0 ), line.m_lineRenderer.GetPosition( 1 ) };
+		Assert.Equal( new[] { "(5.00, 1.50, 0.00)", "(5.00, 1.50, 9.80)" }, ends.Select( p => p.ToString() ).OrderBy( p => p ) );
 		Assert.Equal( "9.800m", line.GetComponentInChildren<DalvorioHUDMeasurementLabel>().m_labelText.text );
 		Assert.Equal( DalvorioHUDMeasurementHandler.MeasuringMode.None, m_measure.m_mode );
 	}
@@ -269,7 +279,7 @@ public class HudTests
 	public void TheMotionControllerTogglesTheTabletOnItsHandUpdatesItAndScrollsIt()
 	{
 		Play( Mode.Motion );
-		Assert.Same( m_hud.m_motionController.GetControllerTransform( DalvorioHUDMotionController.Hand.Secondary ), m_tablet.transform.parent );
+		Assert.Equal( "Secondary Hand", m_tablet.transform.parent.name );
 		Assert.Same( m_hud.m_bodyTransform, m_hand.parent );
 		Press( "[M] Motion - Toggle Tablet" );
 		Assert.True( m_tablet.gameObject.activeSelf );

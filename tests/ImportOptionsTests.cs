@@ -254,21 +254,22 @@ public class ImportOptionsTests
 	[Fact]
 	public void ImportSavedViewsAsCamerasPlacesACameraPerView()
 	{
-		var fileProxy = DalvorioFileProxy.Create( TestScene.SamplePath, null );
+		var fileProxy = DalvorioFileProxy.Create( TestScene.WriteModel( "origin|500|0|-300\nlevel|Floor\n" +
+			"view|Front|502,1.5,-306|0,0,1|0,1,0|0|5|45|\nview|Top|502,20,-299|0,-1,0|0,0,1|1|6|60|Floor\n" ), null );
 
 		fileProxy.ImportSavedViewsAsCameras();
 
 		var cameras = fileProxy.GetComponentsInChildren<Camera>().ToDictionary( c => c.name );
-		Assert.Equal( new[] { "Floor Plan", "Overview" }, cameras.Keys.OrderBy( n => n ) );
-		var overview = cameras["Overview"];
-		Assert.Equal( new Vector3( 5, 10, -15 ), overview.transform.position );
-		Assert.True( Vector3.Distance( new Vector3( 0, -0.4472136f, 0.8944272f ), overview.transform.forward ) < 1e-4f );
-		Assert.False( overview.orthographic );
-		Assert.Equal( 60, overview.fieldOfView );
-		var plan = cameras["Floor Plan"];
-		Assert.True( Vector3.Distance( Vector3.down, plan.transform.forward ) < 1e-4f && Vector3.Distance( Vector3.forward, plan.transform.up ) < 1e-4f );
-		Assert.True( plan.orthographic );
-		Assert.Equal( 8, plan.orthographicSize );
+		Assert.Equal( new[] { "Front", "Top" }, cameras.Keys.OrderBy( n => n ) );
+		var front = cameras["Front"];
+		Assert.Equal( new Vector3( 2, 1.5f, -6 ), front.transform.position );
+		Assert.Equal( Quaternion.identity, front.transform.rotation );
+		Assert.False( front.orthographic );
+		Assert.Equal( 45, front.fieldOfView );
+		var top = cameras["Top"];
+		Assert.True( Vector3.Distance( Vector3.down, top.transform.forward ) < 1e-4f && Vector3.Distance( Vector3.forward, top.transform.up ) < 1e-4f );
+		Assert.True( top.orthographic );
+		Assert.Equal( 6, top.orthographicSize );
 	}
 
 	[Fact]

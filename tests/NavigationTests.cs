@@ -103,8 +103,11 @@ public class NavigationTests
 		mover.SimpleMove( new Vector3( 1, 0, 0 ) );
 		mover.SimpleMove( new Vector3( 0, 0, 2 ) );
 		Host.RunFrame( Dt );
-		Host.RunFrame( Dt );
 		Near( new Vector3( Dt, 0, 2 * Dt ), obj.transform.position );
+		mover.SimpleMove( new Vector3( -4, 0, 0 ) ); // the next frame starts from zero
+		Host.RunFrame( Dt );
+		Host.RunFrame( Dt );
+		Near( new Vector3( -3 * Dt, 0, 2 * Dt ), obj.transform.position );
 	}
 
 	// The scene: a body with the eye camera, the gestures object, the walk cursor's canvas, an event system.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Dalvorio;
 using Tacticsoft;
 using UnityEngine;
@@ -163,11 +164,19 @@ public class UiTests
 
 	Button HomeButton( int index ) => m_home.transform.GetChild( index ).GetComponent<DalvorioUIHomePanelButton>().m_button;
 
+	// As the event system sends a drag: down, begin, drag, up, end.
 	static void Drag( Component target, Vector2 from, Vector2 to )
 	{
-		var pointer = Pointer( from, to );
-		foreach ( var function in new[] { ExecuteEvents.beginDragHandler, ExecuteEvents.dragHandler, ExecuteEvents.endDragHandler } )
-			ExecuteEvents.Execute( target.gameObject, pointer, (ExecuteEvents.EventFunction<IEventSystemHandler>) null ?? ( (h, d) => { } ) );
+		var pointer = Pointer( from, from );
+		var obj = target.gameObject;
+		ExecuteEvents.Execute( obj, pointer, ExecuteEvents.pointerDownHandler );
+		ExecuteEvents.Execute( obj, pointer, ExecuteEvents.initializePotentialDrag );
+		ExecuteEvents.Execute( obj, pointer, ExecuteEvents.beginDragHandler );
+		pointer.position = to;
+		pointer.delta = to - from;
+		ExecuteEvents.Execute( obj, pointer, ExecuteEvents.dragHandler );
+		ExecuteEvents.Execute( obj, pointer, ExecuteEvents.pointerUpHandler );
+		ExecuteEvents.Execute( obj, pointer, ExecuteEvents.endDragHandler );
 	}
 
 	[Fact]
@@ -217,5 +226,179 @@ public class UiTests
 		Assert.True( m_window.IsMinimized() );
 		Click( m_window.m_minimizedWindow );
 		Assert.True( m_window.IsVisible() && !m_window.IsMinimized() );
+	}
+
+	string[] InfoTexts => m_info.GetComponentsInChildren<DalvorioHUDTextCell>().Select( c => string.Join( "|", c.m_texts.Select( t => t.text ) ) ).ToArray();
+
+	[Fact]
+	public void TheElementInfoPanelShowsTheSelectedElementAndFollowsTheSelection()
+	{
+		Play();
+		Press( ToggleUI );
+		Press( Select ); // the north wall, before the panel is open
+		Click( HomeButton( 0 ) );
+		Assert.Equal( new[] { "Walls", "Wall", "North wall", "Category|Name|Value", "Material|Finish|Plaster", "Dimensions|Height|3", "Dimensions|Width|10" }, InfoTexts );
+		Assert.False( m_info.m_noElementCell.activeSelf );
+		Assert.True( m_info.m_propertyHeading.gameObject.activeSelf );
+
+		m_overlay.m_eyeCamera.transform.rotation = Quaternion.LookRotation( Vector3.back );
+		Press( Select ); // the south wall
+		Assert.Equal( new[] { "Walls", "Wall", "South wall", "Category|Name|Value", "Material|Finish|Brick", "Dimensions|Height|3" }, InfoTexts );
+		m_overlay.SelectedElement = null;
+		Assert.Empty( InfoTexts );
+		Assert.True( m_info.m_noElementCell.activeSelf );
+		Assert.False( m_info.m_propertyHeading.gameObject.activeSelf );
+	}
+
+	[Fact]
+	public void AClickSelectsAndHighlightsAnElementAgainOrOnNothingDeselectsAndOverTheWindowSelectsNothing()
+	{
+		Play();
+		Press( Select );
+		var wall = m_overlay.SelectedElement;
+		Assert.Equal( "North wall", ((DalvorioElementProxy) wall).ItemDescription );
+		var renderer = wall.GetComponentInChildren<Renderer>();
+		Assert.Equal( Color.magenta, renderer.sharedMaterial.color );
+		Press( Select );
+		Assert.Null( m_overlay.SelectedElement );
+		var material = renderer.sharedMaterial;
+		Assert.Equal( "RGBA(200, 200, 200, 255)", material.name ); // the shared one, not its highlighted copy
+
+		Press( Select );
+		m_overlay.m_eyeCamera.transform.rotation = Quaternion.LookRotation( Vector3.right );
+		Press( Select );
+		Assert.Null( m_overlay.SelectedElement );
+		Assert.Same( material, renderer.sharedMaterial );
+
+		m_overlay.m_eyeCamera.transform.rotation = Quaternion.identity;
+		Press( ToggleUI );
+		Host.SetMousePosition( new Vector3( 300, 500 ) ); // over the window, over the north wall
+		Press( Select );
+		Assert.Null( m_overlay.SelectedElement );
+		Press( ToggleUI );
+		Assert.False( m_window.IsVisible() );
+		Press( Select );
+		Assert.NotNull( m_overlay.SelectedElement );
+	}
+
+	// The drag threshold is 10 pixels at 96 dpi, scaled with the screen's dpi.
+	[Theory]
+	[InlineData( 1, false )]
+	[InlineData( 2, true )]
+	public void ADragPastTheThresholdSelectsNothing( float screenScale, bool selected )
+	{
+		Play( screenScale );
+		Host.SetButton( Select, true );
+		Host.RunFrame();
+		Host.SetMousePosition( Input.mousePosition + new Vector3( 12, 9 ) );
+		Host.RunFrame();
+		Host.SetButton( Select, false );
+		Host.RunFrame();
+		Assert.Equal( selected, m_overlay.SelectedElement != null );
+	}
+
+	// At 2048x1536 and 192 dpi the screen is 13.3 inches across, clamped to 9 of the reference 12: a physical scale of 0.75
+	// and a canvas scale of 0.75 * 192 / 72 points = 2.
+	[Fact]
+	public void ThePhysicalCanvasScalerScalesTheCanvasByTheScreensDpiAndSizeAndTheDragThresholdByItsDpi()
+	{
+		Play( 2 );
+		Assert.Equal( 2, m_canvas.scaleFactor, 4 );
+		Assert.Equal( 75, m_canvas.referencePixelsPerUnit, 4 );
+		Assert.Equal( new Vector2( 1024, 768 ), ((RectTransform) m_canvas.transform).rect.size );
+		Assert.Equal( 20, EventSystem.current.pixelDragThreshold );
+		Assert.Equal( new Vector2( 24, 24 ), m_window.m_closeButton.sizeDelta ); // 0.75 is not below its 0.5
+		Press( ToggleUI );
+		Assert.Equal( new Rect( 0, 0, 500, 500 ), WindowRectNow );
+		Assert.Equal( new Vector3( 0, 1536 ), WindowRect.position );
+	}
+
+	// At 800x600 and 192 dpi: 5.2 inches across, a physical scale of 0.434.
+	[Fact]
+	public void ACanvasScaleBelowARectsMinimumFactorGrowsItAndTheTitleBarWithIt()
+	{
+		Play( 2 );
+		Host.SetScreen( 800, 600, 192 );
+		Host.RunFrame();
+		float physical = 1000f / 192 / 12, size = 24 * 0.5f / physical;
+		Assert.Equal( physical * 192 / 72, m_canvas.scaleFactor, 4 );
+		Assert.Equal( size, m_window.m_closeButton.sizeDelta.x, 3 );
+		Assert.Equal( size + 4, ((RectTransform) m_window.m_titleBar.transform).sizeDelta.y, 3 );
+	}
+
+	[Fact]
+	public void AStoredRectLargerThanTheCanvasIsClampedToIt()
+	{
+		Store( new Rect( 300, -200, 2000, 600 ) );
+		Play();
+		Press( ToggleUI );
+		Assert.Equal( new Rect( 0, -168, 1024, 600 ), WindowRectNow );
+	}
+
+	[Fact]
+	public void AResizeByOutlineBelowTheMinimumSizeStopsAtIt()
+	{
+		Play();
+		Press( ToggleUI );
+		Host.RunFrame();
+		var corner = m_corner.GetComponent<DalvorioUIResizableWindow>();
+		var pointer = Pointer( new Vector2( 490, 278 ), new Vector2( 100, 700 ) );
+		ExecuteEvents.Execute( corner.gameObject, pointer, ExecuteEvents.pointerDownHandler );
+		ExecuteEvents.Execute( corner.gameObject, pointer, ExecuteEvents.dragHandler );
+		var outline = (RectTransform) m_canvas.transform.GetChild( m_canvas.transform.childCount - 1 );
+		Assert.Equal( "Outline(Clone)", outline.name );
+		Assert.Equal( new Vector2( 160, 100 ), outline.sizeDelta );
+		Assert.Equal( new Vector2( 500, 500 ), WindowRect.sizeDelta );
+		ExecuteEvents.Execute( corner.gameObject, pointer, ExecuteEvents.pointerUpHandler );
+		ExecuteEvents.Execute( corner.gameObject, pointer, ExecuteEvents.endDragHandler );
+		Host.RunFrame();
+		Assert.Equal( new Rect( 0, 0, 160, 100 ), Stored );
+		Assert.Equal( new Vector2( 160, 100 ), WindowRect.sizeDelta );
+		Assert.True( outline == null );
+	}
+
+	// Two label rows (labels of 5 and 12 characters of 7 pixels) and a height fitter over two texts, on a 1024 wide canvas.
+	[Fact]
+	public void LabelRowsShareTheWidestLabelAndTheHeightFitterTakesTheTallestTextAndLabelsAreTruncated()
+	{
+		var canvas = new GameObject( "Canvas", typeof( RectTransform ) ).AddComponent<Canvas>();
+		var rows = new List<DalvorioUILabelLayoutGroup>();
+		foreach ( var label in new[] { "Length (m):", "Name" } )
+		{
+			var row = Add<DalvorioUILabelLayoutGroup>( "Row", canvas, Vector2.up, Vector2.one, new Vector2( 0.5f, 1 ), new Vector2( 0, 30 ) );
+			row.m_labelGroupParent = canvas.transform;
+			row.m_padding = new RectOffset( 5, 5, 2, 2 );
+			var text = Stretch<Text>( "Label", row );
+			text.text = label;
+			row.m_label = text.rectTransform;
+			row.m_content = Stretch<RectTransform>( "Content", row );
+			rows.Add( row );
+		}
+		var fitter = Stretch<DalvorioUIHeightFitter>( "Fitter", canvas );
+		fitter.m_padding = 4;
+		fitter.m_uiObjects = new List<RectTransform> { rows[0].m_label, Stretch<Text>( "Lines", fitter ).rectTransform };
+		((Text) fitter.m_uiObjects[1].GetComponent<Text>()).text = "a\nb\nc";
+		var toggle = Stretch<DalvorioUIToggle>( "Toggle", canvas );
+		int toggled = 0;
+		toggle.onToggled.AddListener( () => toggled++ );
+		Host.EnterPlayMode();
+		Host.RunFrame();
+
+		foreach ( var row in rows )
+		{
+			Assert.Equal( 77, row.m_label.rect.width );
+			Assert.Equal( new Vector2( 5 + 77 + 10, 2 ), row.m_content.offsetMin );
+			Assert.Equal( new Vector2( -5, -2 ), row.m_content.offsetMax );
+		}
+		Assert.Equal( 3 * 14 * 1.15f + 4, LayoutUtility.GetPreferredHeight( (RectTransform) fitter.transform ), 3 );
+		Click( toggle );
+		Assert.Equal( 1, toggled );
+		Assert.False( toggle.isOn );
+
+		var hello = new GUIContent( "Hello world" ); // 77 pixels
+		Assert.Same( hello, DalvorioUtility.TruncateLabel( hello, 80 ) );
+		Assert.Equal( "Hello", DalvorioUtility.TruncateLabel( hello, 40 ).text );
+		Assert.Equal( "He", DalvorioUtility.TruncateLabel( hello, 20 ).text );
+		Assert.Equal( "", DalvorioUtility.TruncateLabel( hello, 5 ).text );
 	}
 }

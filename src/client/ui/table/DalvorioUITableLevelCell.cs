@@ -45,7 +45,7 @@ public class DalvorioUITableLevelCell : DalvorioUITableVisibilityCell
 			}
 			for (int i = 0, count = elements.Count; i < count; ++i)
 			{
-				
+				elements[i].gameObject.SetActive(enabled);
 			}
 		}
 		else

@@ -61,7 +61,6 @@ namespace Dalvorio
 					resultTextWidth = labelStyle.CalcSize(resultLabel).x;
 				}
 				
-				resultLabel.text = prevResult;
 				return resultLabel;
 			}
 		}
