@@ -5,7 +5,7 @@ namespace TouchScript.Layers
 {
 	public class FullscreenLayer : MonoBehaviour
 	{
-		public enum LayerType { MainCamera, Camera, Global }
+		public enum LayerType { Camera = 1, Global }
 
 		public LayerType Type { get; set; }
 		public Camera Camera { get; set; }

@@ -11,7 +11,6 @@ namespace TouchScript
 	{
 		bool ShouldReceiveTouch(Gesture gesture, ITouch touch);
 		bool ShouldBegin(Gesture gesture);
-		bool ShouldRecognizeSimultaneously(Gesture first, Gesture second);
 	}
 }
 

@@ -5,12 +5,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
-        Mouse0 = 323, Mouse1, Mouse2,
+        A = 97, D = 100, E = 101, Q = 113, S = 115, W = 119,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -21,7 +17,6 @@ namespace UnityEngine
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -53,14 +48,10 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; internal set; }
 
         public static bool GetKey(KeyCode key) => s_keys.Held(key);
-        public static bool GetKeyDown(KeyCode key) => s_keys.Down(key);
-        public static bool GetKeyUp(KeyCode key) => s_keys.Up(key);
         public static bool GetButton(string buttonName) => s_buttons.Held(buttonName);
         public static bool GetButtonDown(string buttonName) => s_buttons.Down(buttonName);
         public static bool GetButtonUp(string buttonName) => s_buttons.Up(buttonName);
         public static bool GetMouseButton(int button) => s_mouse.Held(button);
-        public static bool GetMouseButtonDown(int button) => s_mouse.Down(button);
-        public static bool GetMouseButtonUp(int button) => s_mouse.Up(button);
         public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0f;
 
         public static int touchCount => s_touches.Length;

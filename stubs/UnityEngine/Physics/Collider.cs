@@ -42,7 +42,7 @@ namespace UnityEngine
             m_Size = filter.sharedMesh.bounds.size;
         }
 
-        public Vector3 center { get { Fit(); return m_Center; } set { Fit(); m_Center = value; } }
+        public Vector3 center { get { Fit(); return m_Center; } }
         public Vector3 size { get { Fit(); return m_Size; } set { Fit(); m_Size = value; } }
 
         internal override bool RaycastShape(Vector3 origin, Vector3 dir, float maxDistance, out float distance, out Vector3 normal)

@@ -7,7 +7,6 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f; // half the view height
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
 
         public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
 

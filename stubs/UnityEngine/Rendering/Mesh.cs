@@ -10,8 +10,6 @@ namespace UnityEngine
         Vector2[] m_uv = new Vector2[0];
         Vector4[] m_tangents = new Vector4[0];
 
-        public Mesh() { }
-
         public Vector3[] vertices { get => Copy(m_vertices); set { m_vertices = Copy(value); RecalculateBounds(); } }
         public Vector3[] normals { get => Copy(m_normals); set => m_normals = Copy(value); }
         public Vector2[] uv { get => Copy(m_uv); set => m_uv = Copy(value); }

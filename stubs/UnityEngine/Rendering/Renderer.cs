@@ -9,7 +9,6 @@ namespace UnityEngine
         Material m_Material;
         [System.NonSerialized] Material m_instance; // the copy that `material` made for this renderer
 
-        public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 
         public Material sharedMaterial { get => m_Material; set => m_Material = value; }

@@ -1,11 +1,7 @@
 // Stand-in for Unity's UnityEngine.Rendering.ShadowCastingMode and BlendMode (see README): Unity's names and values.
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
 
-    public enum BlendMode
-    {
-        Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5,
-        OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10
-    }
+    public enum BlendMode { One = 1, OneMinusSrcAlpha = 10 }
 }
