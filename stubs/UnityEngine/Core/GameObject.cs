@@ -28,10 +28,8 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.m_GameObject.activeInHierarchy);
@@ -104,8 +102,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
+                if (r.m_Type0 != null && !r.m_Type0.IsAbstract && GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return componentType.IsInstanceOfType(m_Transform) ? m_Transform : ReplaceTransform(componentType);
             var comp = AddComponentRaw(componentType);

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public static partial class Host
     {
-        public static bool IsPlaying => SceneState.playing;
-
         // Awake then OnEnable to every component of every active scene object, in hierarchy order.
         public static void EnterPlayMode()
         {

@@ -31,12 +31,10 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Serializer.Instantiate(original, null, false, null, default);
         public static Object Instantiate(Object original, Transform parent) => Serializer.Instantiate(original, parent, false, null, default);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Serializer.Instantiate(original, parent, instantiateInWorldSpace, null, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Serializer.Instantiate(original, null, false, position, rotation);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Serializer.Instantiate(original, parent, false, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
@@ -77,12 +75,6 @@ namespace UnityEngine
                 foreach (var c in go.m_Components) if (c is T t) result.Add(t);
             }
             return result.ToArray();
-        }
-
-        public static T FindObjectOfType<T>(bool includeInactive = false)
-        {
-            var all = FindObjectsOfType<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default;
         }
     }
 }

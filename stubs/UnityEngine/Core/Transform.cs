@@ -36,8 +36,6 @@ namespace UnityEngine
             return position;
         }
         public Vector3 InverseTransformPoint(Vector3 position) => FromParent(m_Parent == null ? position : m_Parent.InverseTransformPoint(position));
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public Vector3 position
         {
@@ -63,14 +61,11 @@ namespace UnityEngine
                 return s;
             }
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -129,8 +124,6 @@ namespace UnityEngine
         internal List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children
             : m_GameObject.m_Template || m_Destroyed ? null : SceneState.roots;
 
-        public int GetSiblingIndex() => System.Math.Max(0, Siblings?.IndexOf(this) ?? 0);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public void SetSiblingIndex(int index)
         {

@@ -37,9 +37,6 @@ namespace UnityEditor
             return asset as T ?? (asset as GameObject)?.GetComponent<T>();
         }
 
-        public static void CreateAsset(UnityEngine.Object asset, string path) => s_Assets[path] = asset;
-        public static bool Contains(UnityEngine.Object obj) => obj != null && s_Assets.ContainsValue(obj);
-
         internal static void Clear() => s_Assets.Clear();
     }
 }

@@ -81,7 +81,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
@@ -89,8 +89,8 @@ namespace UnityEngine.EventSystems
         public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        // Unity derives it from the raycast module that found the pressed object; settable here since there are none.
-        public Camera pressEventCamera { get; set; }
+        // Unity derives it from the raycast module that found the pressed object; there are none here.
+        public Camera pressEventCamera { get; }
     }
 
     public struct RaycastResult

@@ -14,17 +14,6 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public RectTransform rectTransform => transform as RectTransform;
 
-        // The nearest enabled canvas above (or on) this object.
-        public Canvas canvas
-        {
-            get
-            {
-                for (var t = transform; t != null; t = t.parent)
-                    foreach (var c in t.GetComponents<Canvas>()) if (c.isActiveAndEnabled) return c;
-                return null;
-            }
-        }
-
         // Drawn: under an enabled canvas with no disabled canvas above it.
         internal bool IsDrawn(out Canvas root)
         {
@@ -46,8 +35,6 @@ namespace UnityEngine.UI
     {
         public virtual float minWidth => 0f;
         public virtual float minHeight => 0f;
-        public virtual float flexibleWidth => -1f;
-        public virtual float flexibleHeight => -1f;
         public virtual int layoutPriority => 0;
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -63,8 +50,6 @@ namespace UnityEngine.UI
             get => m_Text;
             set { value ??= string.Empty; if (m_Text != value) { m_Text = value; SetLayoutDirty(); } }
         }
-
-        public int fontSize { get => m_FontSize; set { if (m_FontSize != value) { m_FontSize = value; SetLayoutDirty(); } } }
 
         private string[] Lines => m_Text.Split('\n');
         public virtual float preferredWidth { get { int n = 0; foreach (var l in Lines) n = Math.Max(n, l.TrimEnd('\r').Length); return n * m_FontSize * 0.5f; } }

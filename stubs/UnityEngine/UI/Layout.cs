@@ -9,8 +9,8 @@ namespace UnityEngine.UI
     public interface ILayoutElement
     {
         void CalculateLayoutInputHorizontal(); void CalculateLayoutInputVertical();
-        float minWidth { get; } float preferredWidth { get; } float flexibleWidth { get; }
-        float minHeight { get; } float preferredHeight { get; } float flexibleHeight { get; }
+        float minWidth { get; } float preferredWidth { get; }
+        float minHeight { get; } float preferredHeight { get; }
         int layoutPriority { get; }
     }
 
@@ -31,8 +31,6 @@ namespace UnityEngine.UI
         public virtual float minHeight { get => m_MinHeight; set => Set(ref m_MinHeight, value); }
         public virtual float preferredWidth { get => m_PreferredWidth; set => Set(ref m_PreferredWidth, value); }
         public virtual float preferredHeight { get => m_PreferredHeight; set => Set(ref m_PreferredHeight, value); }
-        public virtual float flexibleWidth { get => m_FlexibleWidth; set => Set(ref m_FlexibleWidth, value); }
-        public virtual float flexibleHeight { get => m_FlexibleHeight; set => Set(ref m_FlexibleHeight, value); }
         public virtual int layoutPriority { get => m_LayoutPriority; set => Set(ref m_LayoutPriority, value); }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -48,11 +46,11 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        public RectOffset padding { get => m_Padding; set => SetProperty(ref m_Padding, value); }
+        public RectOffset padding => m_Padding;
 
         protected RectTransform rectTransform => transform as RectTransform;
         [field: NonSerialized] protected List<RectTransform> rectChildren { get; } = new List<RectTransform>();
-        private Vector2 m_TotalMin, m_TotalPreferred, m_TotalFlexible;
+        private Vector2 m_TotalMin, m_TotalPreferred;
 
         // Collects the active children that don't ignore layout.
         public virtual void CalculateLayoutInputHorizontal()
@@ -71,15 +69,13 @@ namespace UnityEngine.UI
         public abstract void SetLayoutVertical();
         public virtual float minWidth => m_TotalMin.x;
         public virtual float preferredWidth => m_TotalPreferred.x;
-        public virtual float flexibleWidth => m_TotalFlexible.x;
         public virtual float minHeight => m_TotalMin.y;
         public virtual float preferredHeight => m_TotalPreferred.y;
-        public virtual float flexibleHeight => m_TotalFlexible.y;
         public virtual int layoutPriority => 0;
 
-        protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
+        protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, int axis)
         {
-            m_TotalMin[axis] = totalMin; m_TotalPreferred[axis] = totalPreferred; m_TotalFlexible[axis] = totalFlexible;
+            m_TotalMin[axis] = totalMin; m_TotalPreferred[axis] = totalPreferred;
         }
 
         protected void SetProperty<T>(ref T field, T value) { if (!Equals(field, value)) { field = value; SetDirty(); } }
@@ -101,7 +97,7 @@ namespace UnityEngine.UI
         [SerializeField] private Vector2 m_CellSize = new Vector2(100, 100), m_Spacing;
 
         public Vector2 cellSize { get => m_CellSize; set => SetProperty(ref m_CellSize, value); }
-        public Vector2 spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
+        public Vector2 spacing => m_Spacing;
 
         // Columns as many as fit the width (flexible constraint).
         private int Columns(float width) => Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
@@ -110,7 +106,7 @@ namespace UnityEngine.UI
         {
             base.CalculateLayoutInputHorizontal();
             int preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(rectChildren.Count));
-            SetLayoutInputForAxis(padding.horizontal + cellSize.x, padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x, -1, 0);
+            SetLayoutInputForAxis(padding.horizontal + cellSize.x, padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x, 0);
         }
 
         // The height of the rows the children need at the current width.
@@ -118,7 +114,7 @@ namespace UnityEngine.UI
         {
             int rows = Mathf.CeilToInt(rectChildren.Count / (float)Columns(rectTransform.rect.width));
             float minSpace = padding.vertical + (cellSize.y + spacing.y) * rows - spacing.y;
-            SetLayoutInputForAxis(minSpace, minSpace, -1, 1);
+            SetLayoutInputForAxis(minSpace, minSpace, 1);
         }
 
         // Horizontal pass: cell sizes; vertical pass: positions, row by row from the upper left.

@@ -14,23 +14,18 @@ namespace UnityEngine.UI
         public float scrollSensitivity = 1f;
         public Scrollbar verticalScrollbar;
 
-        private Vector2 m_Velocity, m_PointerStartLocalCursor, m_ContentStartPosition;
+        private Vector2 m_PointerStartLocalCursor, m_ContentStartPosition;
         private bool m_Dragging;
         private Bounds m_ContentBounds, m_ViewBounds;
 
-        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
         protected RectTransform viewRect => viewport != null ? viewport : (RectTransform)transform;
 
-        protected override void OnDisable() { m_Dragging = false; m_Velocity = Vector2.zero; base.OnDisable(); }
+        protected override void OnDisable() { m_Dragging = false; base.OnDisable(); }
 
-        public void StopMovement() => m_Velocity = Vector2.zero;
+        // No inertia here: nothing moves on its own.
+        public void StopMovement() { }
 
-        // x: 0 is the left; y: 1 is the top, 0 the bottom.
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(GetNormalizedPosition(0), GetNormalizedPosition(1));
-            set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-        }
+        // 1 is the top, 0 the bottom.
         public float verticalNormalizedPosition { get => GetNormalizedPosition(1); set => SetNormalizedPosition(value, 1); }
 
         private float GetNormalizedPosition(int axis)
@@ -53,15 +48,11 @@ namespace UnityEngine.UI
             {
                 local[axis] = newLocal;
                 content.localPosition = local;
-                m_Velocity[axis] = 0;
                 UpdateScrollbar();
             }
         }
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left) m_Velocity = Vector2.zero;
-        }
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {

@@ -19,7 +19,7 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
 
         private void Press() { if (IsActive() && IsInteractable()) m_OnClick.Invoke(); }
 
@@ -49,7 +49,7 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable
     {
         [SerializeField] private float m_Value, m_Size = 0.2f;
-        public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
+        public float value { set => m_Value = Mathf.Clamp01(value); }
+        public float size { set => m_Size = Mathf.Clamp01(value); }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
 
         protected void AddCall(Delegate call) { if (call != null) (m_Calls ??= new List<Delegate>()).Add(call); }
         protected void RemoveCall(Delegate call) { m_Calls?.RemoveAll(d => d.Equals(call)); }
-        public void RemoveAllListeners() { m_Calls?.Clear(); }
         // Invoking runs over a snapshot, so listeners added or removed meanwhile take effect next time.
         protected Delegate[] Calls() => m_Calls == null ? Array.Empty<Delegate>() : m_Calls.ToArray();
     }
@@ -32,8 +31,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
         public void Invoke(T0 arg0) { foreach (var d in Calls()) ((UnityAction<T0>)d)(arg0); }
     }
 
