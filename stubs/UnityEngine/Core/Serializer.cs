@@ -32,7 +32,7 @@ namespace UnityEngine
             {
                 bool standIn = IsStandIn(t.Assembly);
                 foreach (var f in t.GetFields(Declared))
-                    if ((standIn || !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) && !f.IsNotSerialized && IsSerializable(f.FieldType))
+                    if ((standIn || !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))) && !f.IsDefined(typeof(NonSerializedAttribute), false) && IsSerializable(f.FieldType))
                         l.Add(f);
             }
             return s_Fields[type] = l.ToArray();
@@ -53,7 +53,7 @@ namespace UnityEngine
         }
 
         // A [Serializable] plain class, copied by value.
-        static bool IsPlainSerializable(Type t) => t.IsClass && !t.IsAbstract && (t.Attributes & TypeAttributes.Serializable) != 0
+        static bool IsPlainSerializable(Type t) => t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false)
             && !typeof(Object).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
 
         static object New(Type t)
