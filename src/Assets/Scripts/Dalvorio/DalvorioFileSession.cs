@@ -26,7 +26,6 @@ namespace Dalvorio
 
 		private IntPtr m_session;
 		private DalvorioElementImportOptions m_defaultOptions;
-		private bool m_filterBasedOnActiveView;
 
 		// the delegates handed to the native side, kept alive until the native call that uses them returns
 		private readonly List<DelegateInteropPointerHelper> m_liveCallbacks = new List<DelegateInteropPointerHelper>();
@@ -104,12 +103,7 @@ namespace Dalvorio
 
 		public bool FilterBasedOnActiveView
 		{
-			get { return m_filterBasedOnActiveView; }
-			set
-			{
-				m_filterBasedOnActiveView = value;
-				DalvorioNative.dalvorioSession_setFilterBasedOnActiveView( Handle, (short) ( value ? 1 : 0 ) );
-			}
+			set { DalvorioNative.dalvorioSession_setFilterBasedOnActiveView( Handle, (short) ( value ? 1 : 0 ) ); }
 		}
 
 		/// <summary>
@@ -169,17 +163,15 @@ namespace Dalvorio
 
 		public void ImportAllElements( DalvorioElementImporter importer, Func<string, float, bool> progressCallback )
 		{
-			var session = Handle;
-			Import( importer, progressCallback, () => DalvorioNative.dalvorioSession_processAllElements( session ) );
+			Import( importer, progressCallback, session => DalvorioNative.dalvorioSession_processAllElements( session ) );
 		}
 
 		public void ImportElement( DalvorioElementImporter importer, long elementId, Func<string, float, bool> progressCallback )
 		{
-			var session = Handle;
-			Import( importer, progressCallback, () => DalvorioNative.dalvorioSession_processElement( session, elementId ) );
+			Import( importer, progressCallback, session => DalvorioNative.dalvorioSession_processElement( session, elementId ) );
 		}
 
-		private void Import( DalvorioElementImporter importer, Func<string, float, bool> progressCallback, Action process )
+		private void Import( DalvorioElementImporter importer, Func<string, float, bool> progressCallback, Action<IntPtr> process )
 		{
 			var session = Handle;
 			DalvorioNative.dalvorioSession_setElementCallbacks( session,
@@ -225,7 +217,7 @@ namespace Dalvorio
 			{
 				try
 				{
-					process();
+					process( session );
 				}
 				finally
 				{
