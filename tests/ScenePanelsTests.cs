@@ -105,6 +105,27 @@ public class ScenePanelsTests
 	}
 
 	[Fact]
+	public void ALevelSharedByTwoFileProxiesIsListedOnceAndSwitchesBoth()
+	{
+		var fileProxy = TestScene.Import();
+		var other = TestScene.Import( TestScene.WriteModel( "level|Walls\nlevel|Landscape\n" +
+			"element|201|Walls|1,1,1,255||1|1|Wall|east\nelement|202|Landscape|1,1,1,255||1|2|Tree|oak\n" ) );
+		var panel = Panel<DalvorioUILevelPanel, DalvorioUITableLevelCell>();
+		var sceneManager = TestScene.Play( fileProxy, other );
+		panel.OnPanelActivated();
+		Assert.Equal( new[] { "Doors", "Furniture", "Landscape", "Roof", "Walls" }, sceneManager.Levels );
+		Assert.Equal( "All Levels=On, Doors=On, Furniture=On, Landscape=On, Roof=On, Walls=On", States( panel ) );
+
+		Click( panel, "Walls" );
+		Assert.Equal( new long[] { 101, 102 }, Hidden( fileProxy ) );
+		Assert.Equal( new long[] { 201 }, Hidden( other ) );
+		Host.RunFrame();
+		Assert.Equal( "All Levels=Partial, Doors=On, Furniture=On, Landscape=On, Roof=On, Walls=Off", States( panel ) );
+		Click( panel, "Walls" );
+		Assert.Empty( Hidden( fileProxy ).Concat( Hidden( other ) ) );
+	}
+
+	[Fact]
 	public void TrackedCriteriaFromTheSavedCriteriaSwitchFromTheirPanel()
 	{
 		var fileProxy = TestScene.Import();

@@ -642,7 +642,10 @@ public class DalvorioSceneManager : MonoBehaviour
             List<string> fileProxyLevels = fileProxy.m_levels;
             for (int l = 0, el = fileProxyLevels.Count; l < el; ++l)
             {
-                this.m_levels.Add(fileProxyLevels[l]);
+                if (!this.m_levels.Contains(fileProxyLevels[l]))
+                {
+                    this.m_levels.Add(fileProxyLevels[l]);
+                }
             }
         }
 
