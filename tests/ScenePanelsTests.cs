@@ -144,6 +144,11 @@ public class ScenePanelsTests
 		Host.RunFrame();
 		Assert.Empty( Hidden( fileProxy ) );
 		Assert.Equal( "All Tracked Criteria=On, doors=On, Structure/Walls=On", States( panel ) );
+
+		DalvorioSceneManager.Instance.UnregisterTrackedCriteria( DalvorioSceneManager.Instance.GetTrackedCriteria( "doors" ) );
+		Assert.Null( DalvorioSceneManager.Instance.GetTrackedCriteria( "doors" ) );
+		panel.OnPanelActivated();
+		Assert.Equal( "All Tracked Criteria=On, Structure/Walls=On", States( panel ) );
 	}
 
 	[Fact]

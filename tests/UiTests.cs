@@ -222,6 +222,13 @@ public class UiTests
 		Press( Select );
 		Assert.Null( m_overlay.SelectedElement );
 		Assert.Same( material, renderer.sharedMaterial );
+		m_overlay.m_eyeCamera.transform.rotation = Quaternion.identity;
+		Press( Select );
+		var box = new GameObject( "Box" ).AddComponent<BoxCollider>(); // a root object, no element
+		box.transform.position = m_overlay.m_eyeCamera.transform.position + Vector3.left;
+		m_overlay.m_eyeCamera.transform.rotation = Quaternion.LookRotation( Vector3.left );
+		Press( Select );
+		Assert.Null( m_overlay.SelectedElement );
 
 		m_overlay.m_eyeCamera.transform.rotation = Quaternion.identity;
 		Press( ToggleUI );
@@ -328,6 +335,9 @@ public class UiTests
 
 		foreach ( var row in rows )
 			Assert.Equal( (77f, new Vector2( 5 + 77 + 10, 2 ), new Vector2( -5, -2 )), (row.m_label.rect.width, row.m_content.offsetMin, row.m_content.offsetMax) );
+		rows[1].m_label.GetComponent<Text>().text = "Description:"; // 84 pixels, wider than the row laid out before it
+		Host.RunFrame();
+		Assert.Equal( new[] { 84f, 84f }, rows.Select( row => row.m_label.rect.width ) );
 		Assert.Equal( 3 * 14 * 1.15f + 4, LayoutUtility.GetPreferredHeight( (RectTransform) fitter.transform ), 3 );
 		Click( toggle );
 		Assert.Equal( (1, false), (toggled, toggle.isOn) ); // DalvorioUIToggle only reports the click

@@ -309,6 +309,13 @@ public class DalvorioSceneManager : MonoBehaviour
         }
 
         this.m_trackedCriteria.RemoveAt(index);
+        foreach (KeyValuePair<string, TrackedCriteria> pair in new List<KeyValuePair<string, TrackedCriteria>>(this.m_trackedCriteriaByName))
+        {
+            if (pair.Value == trackedCriteria)
+            {
+                this.m_trackedCriteriaByName.Remove(pair.Key);
+            }
+        }
         this.m_totalElementsForAllCriteria -= trackedCriteria.Elements.Count;
         for (int i = 0, c = trackedCriteria.Elements.Count; i < c; ++i)
         {

@@ -6,7 +6,7 @@ namespace Dalvorio
 	{
 		public static DalvorioStaticFlags Everything
 		{
-			get { return (DalvorioStaticFlags) default(int); }
+			get { return (DalvorioStaticFlags) ~0; }
 		}
 		
 		public static DalvorioStaticFlags Default

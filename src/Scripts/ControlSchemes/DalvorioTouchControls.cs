@@ -336,7 +336,7 @@ public class DalvorioTouchControls : MonoBehaviour, IGestureDelegate {
   }
 
   private void OnDragContinued(SimplePanGesture gesture) {
-    Vector2 deltaPos = (gesture.ScreenPosition - gesture.PreviousScreenPosition) / TouchManager.Instance.DotsPerCentimeter;
+    Vector2 deltaPos = (gesture.ScreenPosition - gesture.PreviousScreenPosition) / TouchManager.Instance.DotsPerCentimeter * m_panSpeed;
     m_bodyTransform.position -= m_bodyTransform.right * deltaPos.x;
     m_bodyTransform.position -= m_bodyTransform.up * deltaPos.y;
   }

@@ -51,7 +51,12 @@ public class DalvorioHUDTablet : DalvorioHUDManager.HUDTool {
 
     public override void OnHandleKeyInput() {
         if (Input.GetButtonDown(INPUT_BUTTON_TOGGLE_TABLET)) {
-            ShowElementInfo();
+            if (gameObject.activeSelf) {
+                Hide();
+            }
+            else {
+                ShowElementInfo();
+            }
         }
     }
 

@@ -75,7 +75,7 @@ public class DalvorioOverlayUI : DalvorioUI {
             return;
         }
 
-        IDalvorioElementInfo elementInfo = hitInfo.transform.parent.GetComponent<IDalvorioElementInfo>();
+        IDalvorioElementInfo elementInfo = hitInfo.transform.GetComponentInParent<IDalvorioElementInfo>();
         if (elementInfo == null) {
             // If nothing on the hit object implements DalvorioElementInfo, deselect current object
             SelectedElement = null;

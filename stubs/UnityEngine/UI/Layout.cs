@@ -170,10 +170,11 @@ namespace UnityEngine.UI
         private static bool s_Rebuilding;
 
         // Queues the topmost enabled layout group above rect (or rect itself if it has an enabled layout controller).
-        // As in Unity, marks made while layout is being rebuilt are refused.
+        // As in Unity, a root already queued is not queued again until the queue has been rebuilt; one marked while the
+        // queue is being rebuilt is rebuilt in the same pass.
         public static void MarkLayoutForRebuild(RectTransform rect)
         {
-            if (rect == null || s_Rebuilding) return;
+            if (rect == null) return;
             RectTransform root = rect;
             for (var p = rect.parent as RectTransform; p != null && Enabled<ILayoutGroup>(p).Length > 0; p = p.parent as RectTransform) root = p;
             if ((root != rect || Enabled<ILayoutController>(rect).Length > 0) && !s_Queue.Contains(root)) s_Queue.Add(root);
@@ -197,10 +198,10 @@ namespace UnityEngine.UI
         internal static void RunPending()
         {
             if (s_Rebuilding) return;
-            var queue = s_Queue.FindAll(r => r != null);
+            s_Queue.RemoveAll(r => r == null);
+            s_Queue.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
+            for (int i = 0; i < s_Queue.Count; i++) if (s_Queue[i] != null) ForceRebuildLayoutImmediate(s_Queue[i]);
             s_Queue.Clear();
-            queue.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
-            foreach (var r in queue) ForceRebuildLayoutImmediate(r);
         }
 
         private static int Depth(Transform t) { int d = 0; for (t = t.parent; t != null; t = t.parent) d++; return d; }

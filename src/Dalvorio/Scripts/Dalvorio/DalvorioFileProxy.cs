@@ -68,14 +68,19 @@ public class DalvorioFileProxy : MonoBehaviour
             return null;
         }
 
-        fileProxy.UpdateLevelTable( session );
-        fileProxy.UpdateSavedViews( session );
-        fileProxy.UpdateItemSchema( session, progressCallback );
+        try
+        {
+            fileProxy.UpdateLevelTable( session );
+            fileProxy.UpdateSavedViews( session );
+            fileProxy.UpdateItemSchema( session, progressCallback );
 
-		fileProxy.ActiveView = session.ActiveView;
-        fileProxy.m_offset = session.GlobalOriginOffset;
-
-        session.Dispose();
+			fileProxy.ActiveView = session.ActiveView;
+            fileProxy.m_offset = session.GlobalOriginOffset;
+        }
+        finally
+        {
+            session.Dispose();
+        }
         return fileProxy;
     }
 

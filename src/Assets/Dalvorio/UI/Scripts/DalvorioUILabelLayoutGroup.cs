@@ -56,6 +56,7 @@ public class DalvorioUILabelLayoutGroup : DalvorioUILayoutGroup
     public void SetWidth(float width)
     {
         m_maxWidth = width;
+        SetDirty();
     }
 
     public override void SetLayoutHorizontal()

@@ -257,7 +257,7 @@ public class DalvorioHUDManager : DalvorioUI
         m_tablet.Hide();
 
         Transform tabletParentTransform = m_controlMode == ControlMode.Motion ?
-            m_motionController.GetControllerTransform( DalvorioHUDMotionController.Hand.Secondary ) :
+            (null == m_motionController ? null : m_motionController.GetControllerTransform( DalvorioHUDMotionController.Hand.Secondary )) :
             m_eyeCamera.transform.parent;
 
         if (null != tabletParentTransform)
@@ -364,7 +364,7 @@ public class DalvorioHUDManager : DalvorioUI
 
             case ControlMode.Motion:
 
-                Transform controllerTransform = m_motionController.GetControllerTransform( DalvorioHUDMotionController.Hand.Primary );
+                Transform controllerTransform = null == m_motionController ? null : m_motionController.GetControllerTransform( DalvorioHUDMotionController.Hand.Primary );
                 if (null == controllerTransform)
                 {
                     //we can't raycast if we don't have a reference to the primary controller
@@ -499,6 +499,11 @@ public class DalvorioHUDManager : DalvorioUI
         Transform hitParent = hitInfo.raycastHit.transform.parent;
         if (null == hitParent)
         {
+            m_currentElementInfo = null;
+            if (previousElement != m_currentElementInfo)
+            {
+                ElementInfoChanged( m_currentElementInfo, previousElement, hitInfo, ray );
+            }
             return;
         }
 

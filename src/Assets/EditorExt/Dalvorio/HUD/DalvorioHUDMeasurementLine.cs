@@ -116,7 +116,7 @@ public class DalvorioHUDMeasurementLine : MonoBehaviour
 
         Vector3 newPos = m_label.transform.position;
 
-        newPos += RaycastShift( to, from, m_label.m_bounds.right, m_midPoint, m_normals, Vector3.Distance( from, m_worldCorners[2] ) );
+        newPos += RaycastShift( to, from, m_label.m_bounds.right, m_midPoint, m_normals, Vector3.Distance( from, to ) );
         newPos += RaycastShift( from2, to2, m_label.m_bounds.up, m_midPoint, m_normals, Vector3.Distance( from2, to2 ) );
 
         m_label.transform.position = newPos;

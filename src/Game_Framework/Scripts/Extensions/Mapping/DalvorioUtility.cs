@@ -22,7 +22,7 @@ namespace Dalvorio
 			// otherwise, construct truncated text that does fit
 			float charWidth = labelStyle.CalcSize(new GUIContent("a")).x;
 
-			int numChars = (int) ((textActualWidth - width) / charWidth);
+			int numChars = Math.Min((int) ((textActualWidth - width) / charWidth), label.text.Length);
 			int labelLength = label.text.Length;
 			resultLabel.text = label.text.Substring(0, numChars);
 			

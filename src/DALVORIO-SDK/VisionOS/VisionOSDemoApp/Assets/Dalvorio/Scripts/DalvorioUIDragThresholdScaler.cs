@@ -22,6 +22,6 @@ public class DalvorioUIDragThresholdScaler : MonoBehaviour
 
     public static int GetScaledThreshold(float unscaledPixels)
     {
-        return Mathf.RoundToInt(unscaledPixels * (Screen.dpi / BASE_DPI));
+        return Mathf.RoundToInt(unscaledPixels * ((Screen.dpi == 0 ? BASE_DPI : Screen.dpi) / BASE_DPI));
     }
 }
