@@ -200,7 +200,7 @@ namespace UnityEngine.UI
             if (s_Rebuilding) return;
             s_Queue.RemoveAll(r => r == null);
             s_Queue.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
-            for (int i = 0; i < s_Queue.Count; i++) if (s_Queue[i] != null) ForceRebuildLayoutImmediate(s_Queue[i]);
+            for (int i = 0; i < s_Queue.Count; i++) ForceRebuildLayoutImmediate(s_Queue[i]);
             s_Queue.Clear();
         }
 
