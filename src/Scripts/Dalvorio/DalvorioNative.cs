@@ -18,69 +18,69 @@ namespace Dalvorio
 
     public class DalvorioNative
     {
-        const string LibSandboxDllName = "DalvorioUnity";
+        const string DalvorioUnityDllName = "DalvorioUnity";
         #region DgnPlatformInterop
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "dalvorioAdmin_initialize", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "dalvorioAdmin_initialize", ExactSpelling = false)]
         public static extern Int16 dalvorioAdmin_initialize(string dgnAssetsDirectory, IntPtr logCallback);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioAdmin_clearCacheDirectory", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioAdmin_clearCacheDirectory", ExactSpelling = false)]
         public static extern void dalvorioAdmin_clearCacheDirectory();
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "dalvorioSession_createFileSession", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "dalvorioSession_createFileSession", ExactSpelling = false)]
         public static extern IntPtr dalvorioSession_createFileSession(string fileName);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_destroyFileSession", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_destroyFileSession", ExactSpelling = false)]
         public static extern void dalvorioSession_destroyFileSession(IntPtr session);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getGlobalOriginShift", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getGlobalOriginShift", ExactSpelling = false)]
         public static extern void dalvorioSession_getGlobalOriginShift(IntPtr session, ref Int64 xOffset, ref Int64 yOffset, ref Int64 zOffset);
         
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setGlobalOriginShift", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setGlobalOriginShift", ExactSpelling = false)]
         public static extern void dalvorioSession_setGlobalOriginShift(IntPtr session, Int64 xOffset, Int64 yOffset, Int64 zOffset);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "dalvorioSession_setActiveView", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "dalvorioSession_setActiveView", ExactSpelling = false)]
         public static extern void dalvorioSession_setActiveView(IntPtr session, string viewName);
 
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getActiveView", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getActiveView", ExactSpelling = false)]
         public static extern IntPtr dalvorioSession_getActiveView(IntPtr session);
         
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setFilterBasedOnActiveView", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setFilterBasedOnActiveView", ExactSpelling = false)]
         public static extern void dalvorioSession_setFilterBasedOnActiveView(IntPtr session, Int16 doFilter);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getDefaultElementOptions", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getDefaultElementOptions", ExactSpelling = false)]
         public static extern IntPtr dalvorioSession_getDefaultElementOptions(IntPtr session);
         
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setElementImportMode", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setElementImportMode", ExactSpelling = false)]
         public static extern void dalvorioElementOptions_setElementImportMode(IntPtr session, Int32 mode);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setDoubleSidedMode", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setDoubleSidedMode", ExactSpelling = false)]
         public static extern void dalvorioElementOptions_setDoubleSidedMode(IntPtr session, Int32 mode);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setGenerateTangents", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setGenerateTangents", ExactSpelling = false)]
         public static extern void dalvorioElementOptions_setGenerateTangents(IntPtr session, Int16 doGenerate);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setChordTolerance", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setChordTolerance", ExactSpelling = false)]
         public static extern void dalvorioElementOptions_setChordTolerance(IntPtr session, float tolerance);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setAngleTolerance", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setAngleTolerance", ExactSpelling = false)]
         public static extern void dalvorioElementOptions_setAngleTolerance(IntPtr session, float tolerance);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setAllowDecimation", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElementOptions_setAllowDecimation", ExactSpelling = false)]
         public static extern void dalvorioElementOptions_setAllowDecimation(IntPtr session, Int16 allowDecimation);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processAllElements", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processAllElements", ExactSpelling = false)]
         public static extern void dalvorioSession_processAllElements(IntPtr session);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processElement", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processElement", ExactSpelling = false)]
         public static extern void dalvorioSession_processElement(IntPtr session, Int64 elementId);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_clearElementCallbacks", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_clearElementCallbacks", ExactSpelling = false)]
         public static extern void dalvorioSession_clearElementCallbacks(IntPtr session);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setElementCallbacks", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setElementCallbacks", ExactSpelling = false)]
         public static extern void dalvorioSession_setElementCallbacks(
             IntPtr session,
             IntPtr rangeCb, 
@@ -92,58 +92,58 @@ namespace Dalvorio
             IntPtr meshVertexCb,
             IntPtr meshIndicesCb);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processViews", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processViews", ExactSpelling = false)]
         public static extern void dalvorioSession_processViews(IntPtr session, IntPtr viewCb);
         
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processLevels", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processLevels", ExactSpelling = false)]
         public static extern void dalvorioSession_processLevels(IntPtr session, IntPtr levelCb);
         
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processColors", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processColors", ExactSpelling = false)]
         public static extern void dalvorioSession_processColors(IntPtr session, IntPtr colorCb);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processECSchemas", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_processECSchemas", ExactSpelling = false)]
         public static extern void dalvorioSession_processECSchemas(IntPtr session, IntPtr primaryClassCb, IntPtr propertyCb);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getElementIdFromProvenance", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_getElementIdFromProvenance", ExactSpelling = false)]
         public static extern void dalvorioSession_getElementIdFromProvenance(IntPtr session, ref Int64 elementId, Int64 provenanceFileId, Int64 provenanceElementId);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setProgressCallback", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_setProgressCallback", ExactSpelling = false)]
         public static extern void dalvorioSession_setProgressCallback(IntPtr session, IntPtr progressCb);
         
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_clearProgressCallback", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioSession_clearProgressCallback", ExactSpelling = false)]
         public static extern void dalvorioSession_clearProgressCallback(IntPtr session);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getCenter", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getCenter", ExactSpelling = false)]
         public static extern void dalvorioElement_getCenter(IntPtr element, ref InteropVector3 center);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getID", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getID", ExactSpelling = false)]
         public static extern void dalvorioElement_getID(IntPtr element, ref Int64 elementId);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getProvenance", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getProvenance", ExactSpelling = false)]
         public static extern void dalvorioElement_getProvenance(IntPtr element, ref Int64 fileId, ref Int64 elementId);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getLevelName", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getLevelName", ExactSpelling = false)]
         public static extern IntPtr dalvorioElement_getLevelName(IntPtr element);
         
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getCellName", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getCellName", ExactSpelling = false)]
         public static extern IntPtr dalvorioElement_getCellName(IntPtr element);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getColor", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_getColor", ExactSpelling = false)]
         public static extern void dalvorioElement_getColor(IntPtr element, ref InteropColor color);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_processECInstanceData", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioElement_processECInstanceData", ExactSpelling = false)]
         public static extern void dalvorioElement_processECInstanceData(IntPtr element, IntPtr ecPrimaryClassCb, IntPtr ecPropertyCb);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioView_getName", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioView_getName", ExactSpelling = false)]
         public static extern IntPtr dalvorioView_getName(IntPtr view);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioView_getTransform", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioView_getTransform", ExactSpelling = false)]
         public static extern void dalvorioView_getTransform(IntPtr view, ref InteropVector3 position, ref InteropVector3 forward, ref InteropVector3 up);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioView_getLensInfo", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioView_getLensInfo", ExactSpelling = false)]
         public static extern void dalvorioView_getLensInfo(IntPtr view, ref Int16 isOrthographic, ref float orthographicSize, ref float fieldOfView);
 
-        [DllImport(LibSandboxDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioLevel_getName", ExactSpelling = false)]
+        [DllImport(DalvorioUnityDllName, CallingConvention = CallingConvention.Cdecl, EntryPoint = "dalvorioLevel_getName", ExactSpelling = false)]
         public static extern IntPtr dalvorioLevel_getName(IntPtr level);
 
         #endregion

@@ -162,8 +162,8 @@ public class DalvorioHUDDrawingHandler : DalvorioHUDManager.RaycastHandler {
 		if(null != m_containerObject) {
 			return m_containerObject;
 		}
-		var obj = new GameObject("Markup Drawings");
-		m_containerObject = obj.transform;
+		var containerObj = new GameObject("Markup Drawings");
+		m_containerObject = containerObj.transform;
 		m_containerObject.position = Vector3.zero;
 		m_containerObject.rotation = Quaternion.identity;
 		return m_containerObject;

@@ -54,13 +54,13 @@ namespace Dalvorio
 
 			foreach ( var provenance in provenanceList )
 			{
-				var xAttrForUniqueId = session.GetElementIdFromProvenance( provenance.m_fileId, provenance.m_elementId );
-				if ( xAttrForUniqueId == 0 )
+				var elementId = session.GetElementIdFromProvenance( provenance.m_fileId, provenance.m_elementId );
+				if ( elementId == 0 )
 				{
 					continue;
 				}
 
-				session.ImportElement( importer, xAttrForUniqueId, progressCallback );
+				session.ImportElement( importer, elementId, progressCallback );
 			}
 
 			session.Dispose();

@@ -8,7 +8,7 @@ namespace Dalvorio
     {
         private static IntPtr m_interopLogCallback;
         private delegate void LogCallback(int logLevel, IntPtr msgPtr);
-        private static LogCallback ad;
+        private static LogCallback m_logCallback;
         private static string DgnPlatformAssetsDirectory
         {
             get { return Path.Combine(Directory.GetCurrentDirectory(), "DalvorioDgnAssets"); }
@@ -16,7 +16,7 @@ namespace Dalvorio
 
         public static void Initialize()
         {
-            ad = (int logLevel, IntPtr msgPtr) =>
+            m_logCallback = (int logLevel, IntPtr msgPtr) =>
             { 
                 string managedString = Marshal.PtrToStringAnsi(msgPtr);
                 switch ((DalvorioLogger.LogLevel)logLevel)
@@ -37,7 +37,7 @@ namespace Dalvorio
                         break;
                 }
             };
-            m_interopLogCallback = Marshal.GetFunctionPointerForDelegate(ad);
+            m_interopLogCallback = Marshal.GetFunctionPointerForDelegate(m_logCallback);
             DalvorioNative.dalvorioAdmin_initialize(DgnPlatformAssetsDirectory, m_interopLogCallback);
         }
 

@@ -46,8 +46,8 @@ public class DalvorioUIHomePanel : DalvorioUIPanel
 		}
 		else
 		{
-			float search = availableWidth - m_buttonWidth;
-			int columns = 1 + Mathf.FloorToInt(search / (m_buttonWidth + m_gridLayout.spacing.x));
+			float remainingWidth = availableWidth - m_buttonWidth;
+			int columns = 1 + Mathf.FloorToInt(remainingWidth / (m_buttonWidth + m_gridLayout.spacing.x));
 			cellSize.x = Mathf.Max(0, (availableWidth - (columns - 1) * m_gridLayout.spacing.x) / columns);
 		}
 		m_gridLayout.cellSize = cellSize;

@@ -107,9 +107,9 @@ public class DalvorioUIPhysicalCanvasScaler : UIBehaviour
         }
 
         var dpiUnits = dpi / physicalUnitToInches;
-        var floatResult = screenSize / dpi;
-        var clampedResult = Mathf.Clamp(floatResult, m_minPhysicalSize / physicalUnitToInches, m_maxPhysicalSize / physicalUnitToInches);
-        var scaleFactor = clampedResult / (m_referencePhysicalSize / physicalUnitToInches);
+        var screenSizeInches = screenSize / dpi;
+        var clampedScreenSizeInches = Mathf.Clamp(screenSizeInches, m_minPhysicalSize / physicalUnitToInches, m_maxPhysicalSize / physicalUnitToInches);
+        var scaleFactor = clampedScreenSizeInches / (m_referencePhysicalSize / physicalUnitToInches);
 
         var fullScaleFactor = dpiUnits * scaleFactor;
 

@@ -220,7 +220,7 @@ public class DalvorioHUDManager : DalvorioUI
     private void InitializeTools()
     {
         m_raycastHandlers = new List<RaycastHandler>();
-        for (int i = 0, m_toolsCount = m_hudTools.Count; i < m_toolsCount; i++)
+        for (int i = 0, count = m_hudTools.Count; i < count; i++)
         {
             HUDTool tool = m_hudTools[i];
             RaycastHandler raycastHandler = tool as RaycastHandler;
@@ -292,7 +292,7 @@ public class DalvorioHUDManager : DalvorioUI
 
         //there can be many raycast handlers (if you impliment your own custom ones or inherit them as a base class).
         //each of them get's ticked
-        for (int j = 0, m_raycastHandlersCount = m_raycastHandlers.Count; j < m_raycastHandlersCount; j++)
+        for (int j = 0, count = m_raycastHandlers.Count; j < count; j++)
         {
             RaycastHandler raycastHandler = m_raycastHandlers[j];
             if (raycastHandler.enabled)
@@ -324,7 +324,7 @@ public class DalvorioHUDManager : DalvorioUI
             HandleMotionInput( m_motionController );
         }
 
-        for (int i = 0, m_toolsCount = m_hudTools.Count; i < m_toolsCount; i++)
+        for (int i = 0, count = m_hudTools.Count; i < count; i++)
         {
             HUDTool tool = m_hudTools[i];
             tool.OnHandleKeyInput();
@@ -517,7 +517,7 @@ public class DalvorioHUDManager : DalvorioUI
 
         if (dalvorioElement == null)
         {
-            //raycast hit colliders but no mutoelements
+            //raycast hit colliders but no Dalvorio elements
             m_currentElementInfo = null;
             if (previousElement != m_currentElementInfo)
             {
@@ -541,7 +541,7 @@ public class DalvorioHUDManager : DalvorioUI
     /// </summary>
     private void ElementInfoChanged(Dalvorio.IDalvorioElementInfo currentElement, Dalvorio.IDalvorioElementInfo previousElement, DalvorioHUDHitInfo hitInfo, Ray ray)
     {
-        for (int i = 0, m_raycastHandlersCount = m_raycastHandlers.Count; i < m_raycastHandlersCount; i++)
+        for (int i = 0, count = m_raycastHandlers.Count; i < count; i++)
         {
             RaycastHandler handler = m_raycastHandlers[i];
             if (handler.enabled)

@@ -90,88 +90,88 @@ public class DalvorioHUDMeasurementLine : MonoBehaviour
 
     public static Vector3 ClosestPointOnLineWithBuffer( Vector3 linePointA, Vector3 linePointB, Vector3 point, float buffer )
     {
-        Vector3 vector = point - linePointA;
-        Vector3 normalized = ( linePointB - linePointA ).normalized;
-        float max = Vector3.Distance( linePointA, linePointB );
+        Vector3 toPoint = point - linePointA;
+        Vector3 lineDirection = ( linePointB - linePointA ).normalized;
+        float lineLength = Vector3.Distance( linePointA, linePointB );
 
-        float num;
-        if (buffer * 2f >= max)
+        float distanceAlongLine;
+        if (buffer * 2f >= lineLength)
         {
-            num = max / 2f;
+            distanceAlongLine = lineLength / 2f;
         }
         else
         {
-            num = Mathf.Clamp( Vector3.Dot( normalized, vector ), buffer, max - buffer );
+            distanceAlongLine = Mathf.Clamp( Vector3.Dot( lineDirection, toPoint ), buffer, lineLength - buffer );
         }
-        return linePointA + normalized * num;
+        return linePointA + lineDirection * distanceAlongLine;
     }
 
     private void PositionWithRaycasts()
     {
         m_label.m_bounds.GetWorldCorners( m_worldCorners );
-        Vector3 from = ( m_worldCorners[0] + m_worldCorners[1] ) / 2f;
-        Vector3 to = ( m_worldCorners[2] + m_worldCorners[3] ) / 2f;
-        Vector3 from2 = ( m_worldCorners[1] + m_worldCorners[2] ) / 2f;
-        Vector3 to2 = ( m_worldCorners[0] + m_worldCorners[3] ) / 2f;
+        Vector3 leftEdgeMid = ( m_worldCorners[0] + m_worldCorners[1] ) / 2f;
+        Vector3 rightEdgeMid = ( m_worldCorners[2] + m_worldCorners[3] ) / 2f;
+        Vector3 topEdgeMid = ( m_worldCorners[1] + m_worldCorners[2] ) / 2f;
+        Vector3 bottomEdgeMid = ( m_worldCorners[0] + m_worldCorners[3] ) / 2f;
 
         Vector3 newPos = m_label.transform.position;
 
-        newPos += RaycastShift( to, from, m_label.m_bounds.right, m_midPoint, m_normals, Vector3.Distance( from, to ) );
-        newPos += RaycastShift( from2, to2, m_label.m_bounds.up, m_midPoint, m_normals, Vector3.Distance( from2, to2 ) );
+        newPos += RaycastShift( rightEdgeMid, leftEdgeMid, m_label.m_bounds.right, m_midPoint, m_normals, Vector3.Distance( leftEdgeMid, rightEdgeMid ) );
+        newPos += RaycastShift( topEdgeMid, bottomEdgeMid, m_label.m_bounds.up, m_midPoint, m_normals, Vector3.Distance( topEdgeMid, bottomEdgeMid ) );
 
         m_label.transform.position = newPos;
     }
 
     private Vector3 RaycastShift( Vector3 positivePoint, Vector3 negativePoint, Vector3 shiftDir, Vector3 midPoint, Vector3[] normals, float minDistance )
     {
-        float num = 0f;
-        float num2 = 0f;
+        float positiveShift = 0f;
+        float negativeShift = 0f;
         RaycastHit raycastHit;
 
         if (Physics.Raycast( negativePoint, shiftDir, out raycastHit, minDistance ))
         {
-            num2 = minDistance - raycastHit.distance;
+            negativeShift = minDistance - raycastHit.distance;
         }
 
         if (Physics.Raycast( positivePoint, -shiftDir, out raycastHit, minDistance ))
         {
-            num = minDistance - raycastHit.distance;
+            positiveShift = minDistance - raycastHit.distance;
         }
 
-        Vector3 v = Vector3.zero;
+        Vector3 shift = Vector3.zero;
 
-        if (num2 > 0f && num > 0f)
+        if (negativeShift > 0f && positiveShift > 0f)
         {
-            float sqrMagnitude = ( midPoint - negativePoint ).sqrMagnitude;
-            float sqrMagnitude2 = ( midPoint - positivePoint ).sqrMagnitude;
+            float negativeSqrDistance = ( midPoint - negativePoint ).sqrMagnitude;
+            float positiveSqrDistance = ( midPoint - positivePoint ).sqrMagnitude;
 
-            if (Mathf.Abs( sqrMagnitude - sqrMagnitude2 ) > 0.001f)
+            if (Mathf.Abs( negativeSqrDistance - positiveSqrDistance ) > 0.001f)
             {
-                v += ( ( sqrMagnitude < sqrMagnitude2 ) ? ( num2 * -shiftDir ) : ( num * shiftDir ) );
+                shift += ( ( negativeSqrDistance < positiveSqrDistance ) ? ( negativeShift * -shiftDir ) : ( positiveShift * shiftDir ) );
             }
             else
             {
-                Vector3 v2 = ( normals[0] + normals[1] ) / 2f;
+                Vector3 averageNormal = ( normals[0] + normals[1] ) / 2f;
 
-                if (Vector3.Angle( shiftDir, v2 ) <= 90f)
+                if (Vector3.Angle( shiftDir, averageNormal ) <= 90f)
                 {
-                    v += num * shiftDir;
+                    shift += positiveShift * shiftDir;
                 }
                 else
                 {
-                    v += num2 * -shiftDir;
+                    shift += negativeShift * -shiftDir;
                 }
             }
         }
-        else if (num2 > 0f)
+        else if (negativeShift > 0f)
         {
-            v += num2 * -shiftDir;
+            shift += negativeShift * -shiftDir;
         }
-        else if (num > 0f)
+        else if (positiveShift > 0f)
         {
-            v += num * shiftDir;
+            shift += positiveShift * shiftDir;
         }
 
-        return v;
+        return shift;
     }
 }

@@ -259,15 +259,15 @@ namespace Dalvorio
 		/// <summary>
 		/// Tells whether a raycast on the ui system at the given x and y screen coordinates will return a collision or not.
 		/// </summary>
-		public static bool IsScreenPointOverUI(float x, float y, List<RaycastResult> m_raycastResultsToFill)
+		public static bool IsScreenPointOverUI(float x, float y, List<RaycastResult> raycastResultsToFill)
 		{
 			// Fill the results list with any collisions at the given screen point
-			m_raycastResultsToFill.Clear();
+			raycastResultsToFill.Clear();
 			PointerEventData ped = new PointerEventData(EventSystem.current);
 			ped.position = new Vector2(x, y);
-			EventSystem.current.RaycastAll(ped, m_raycastResultsToFill);
+			EventSystem.current.RaycastAll(ped, raycastResultsToFill);
 			
-			return m_raycastResultsToFill.Count > 0;
+			return raycastResultsToFill.Count > 0;
 		}
 
 		/// <summary>
