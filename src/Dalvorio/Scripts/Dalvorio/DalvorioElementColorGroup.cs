@@ -16,7 +16,7 @@ public class DalvorioElementColorGroup : DalvorioSceneElement, Dalvorio.IDalvori
 
     public static DalvorioElementColorGroup Create(Transform parent, string level, Color32 color, DalvorioFileProxyOptions options)
     {
-        var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity) as GameObject;
+        var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity);
         if (null == go)
         {
             return null;

@@ -13,7 +13,7 @@ public class DalvorioElementMesh : MonoBehaviour
 
     public static DalvorioElementMesh Create(Transform parentTransform, DalvorioFileProxyOptions options)
     {
-        var go = Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity) as GameObject;
+        var go = Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity);
         if (null == go)
         {
             DalvorioLogger.Error("Failed to create DalvorioElementMesh - could not load Dalvorio Element Mesh");

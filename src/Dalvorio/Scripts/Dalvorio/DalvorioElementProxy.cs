@@ -38,7 +38,7 @@ public class DalvorioElementProxy : DalvorioSceneElement, Dalvorio.IDalvorioElem
 
     public static DalvorioElementProxy Create(DalvorioFileProxy fileProxy, Transform parent, Dalvorio.DalvorioElementImportInfo info)
     {
-        var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity) as GameObject;
+        var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity);
         if (null == go)
         {
             return null;

@@ -48,7 +48,7 @@ public class DalvorioFileProxy : MonoBehaviour
 
     public static DalvorioFileProxy Create(String fileName, Func<string, float, bool> progressCallback)
     { 
-        var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity) as GameObject;
+        var go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity);
         if (null == go)
         {
             DalvorioLogger.Error("Could not create DalvorioFileProxy - failed to load DalvorioFileProxy prefab.");

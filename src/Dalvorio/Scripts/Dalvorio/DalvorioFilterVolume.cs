@@ -15,7 +15,7 @@ public class DalvorioFilterVolume : MonoBehaviour
 
     public static GameObject Create()
     {
-        var go = Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity) as GameObject;
+        var go = Object.Instantiate(Resources.Load<GameObject>(OBJECT_RESOURCE_NAME), Vector3.zero, Quaternion.identity);
         if (null == go)
         {
             Dalvorio.DalvorioLogger.Error("Failed to create Dalvorio Filter Volume - could not load Dalvorio Filter Volume");

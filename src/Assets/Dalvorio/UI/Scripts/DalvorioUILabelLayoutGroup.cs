@@ -63,8 +63,7 @@ public class DalvorioUILabelLayoutGroup : DalvorioUILayoutGroup
     {
         Initialize();
 
-        var rect = rectTransform;
-        var width = rect.rect.width;
+        var width = rectTransform.rect.width;
         var labelWidth = GetLabelWidth();
 
         m_label.offsetMin = new Vector2(m_padding.left, m_padding.bottom);

@@ -107,11 +107,11 @@ public class DalvorioGeometryMapping : DalvorioMapping<DalvorioGeometryMappingEn
 			GameObject replacementInstance = InstantiateClone(replacementInfo.m_entry.m_gameObjects[selectedObjectIndex], replacementInfo.m_bounds.Value.center, randomRotation);
 
 			// Get initial bounds of the replacement object
-			Bounds? _cachedReplacementObjectBounds = GetReplacementObjectBounds(replacementInstance);
-			if (_cachedReplacementObjectBounds.HasValue)
+			Bounds? replacementObjectBounds = GetReplacementObjectBounds(replacementInstance);
+			if (replacementObjectBounds.HasValue)
 			{
 				// Resize
-				ScaleObject(replacementInstance, _cachedReplacementObjectBounds.Value, replacementInfo.m_bounds.Value, replacementInfo.m_entry.m_scalingMode);
+				ScaleObject(replacementInstance, replacementObjectBounds.Value, replacementInfo.m_bounds.Value, replacementInfo.m_entry.m_scalingMode);
 
 				// Align
 				AlignObject(replacementInstance, GetReplacementObjectBounds(replacementInstance).Value, replacementInfo.m_bounds.Value, replacementInfo.m_entry.m_alignmentY);
@@ -221,7 +221,7 @@ public class DalvorioGeometryMapping : DalvorioMapping<DalvorioGeometryMappingEn
 	/// </summary>
 	private GameObject InstantiateClone(GameObject obj, Vector3 position, Quaternion rotation)
 	{
-		return (GameObject)GameObject.Instantiate(obj, position, rotation);
+		return GameObject.Instantiate(obj, position, rotation);
 	}
 	
 	// override base class, which is a no-op
