@@ -262,10 +262,10 @@ public class DalvorioTouchControls : MonoBehaviour, IGestureDelegate {
     float zoomDelta = gesture.LocalDeltaScale - 1;
 
     if (m_eyeCamera.orthographic) {
-      OrthoZoom(zoomDelta, 0.1f);
+      OrthoZoom(zoomDelta, m_minOrthoSize);
     }
     else if (ShouldUseCharacterController()) {
-      PerspectiveZoom(zoomDelta, 0.1f, 60);
+      PerspectiveZoom(zoomDelta, m_minPerspectiveFOV, m_maxPerspectiveFOV);
     }
     else {
       DistanceZoom(zoomDelta);
